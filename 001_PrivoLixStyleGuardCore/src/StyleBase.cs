@@ -114,7 +114,7 @@ namespace PrivoLix.StyleGuard.Core {
             r.Category = (RuleCategory)System.Enum.Parse(typeof(RuleCategory), category.ToString());
             r.RegularExpression = null;
 
-            if (r.Type == RuleType.Regex)
+            if (r.Type == RuleType.RegularExpression)
             {
                 try
                 {

@@ -800,9 +800,9 @@ namespace PrivoLix.StyleGuard.Core
       {
         // If priority is not provided as an attribute, base it off the file
         // The AP should be last to force final matches
-        if (FileName.EndsWith(@"\ap.styleguard", StringComparison.InvariantCultureIgnoreCase))
+        if (FileName != null && FileName.EndsWith(@"\ap.styleguard", StringComparison.InvariantCultureIgnoreCase))
           Priority = 99;
-        else if (FileName.EndsWith(@"\my.sgcollection", StringComparison.InvariantCultureIgnoreCase))
+        else if (FileName != null && FileName.EndsWith(@"\my.sgcollection", StringComparison.InvariantCultureIgnoreCase))
           Priority = 0;
         else
           Priority = 50;
@@ -897,7 +897,7 @@ namespace PrivoLix.StyleGuard.Core
           {
             s.Category = StyleCategory.Translation;
           }
-          else if (tmpCategory == "Inorganic Compound")
+          else if (tmpCategory == "Inorganic Compound" || tmpCategory == StyleCategory.Inorganic_Compound.ToString())
           {
             s.Category = StyleCategory.Inorganic_Compound;
           }

@@ -20,7 +20,7 @@ namespace PrivoLix.StyleGuard.Core
         [System.ComponentModel.Browsable(false)]
         public bool IsIssue
         {
-            get { return ((!string.IsNullOrEmpty(SuggestionExpression)) || (RuleCategory.None != Category)); }
+            get { return ((!string.IsNullOrEmpty(SuggestionExpression)) || (RuleCategory.Informational != Category)); }
         }
 
         [System.ComponentModel.Browsable(false)]

@@ -55,4 +55,29 @@ namespace PrivoLix.StyleGuard.Core.ProvisioningService {
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
     public delegate void GetUpdateMessagesCompletedEventHandler(object sender, GetUpdateMessagesCompletedEventArgs e);
+
+    public partial class ValidateActivationCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal ValidateActivationCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
+    public partial class GetActiveCollectionsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal GetActiveCollectionsCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
+    public partial class ActivateCollectionCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal ActivateCollectionCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
+    public partial class GetLatestCollectionFileCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal GetLatestCollectionFileCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
+    public partial class GetUpdateMessagesCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal GetUpdateMessagesCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
 }
