@@ -64,6 +64,54 @@ namespace PrivoLix.StyleGuard.Core
             return InsertTag(matchid, styleid, ruleid, @base, end, offset, length, matchingText, correctionText, global, out range_start, out range_offset, hasRevisions);
         }
 
+        /// <summary>
+        /// Inserts a hidden "_SG_" bookmark tag over the match. tagStart and infoStart return the
+        /// tag's start and end, or -1 when the match text was not found where it was expected.
+        /// </summary>
+        public IStyleGuardTag InsertTag(Guid matchid, Guid styleid, Guid ruleid, int @base, int end, int offset, int length,
+            String matchingText, String correctionText, bool global, out int tagStart, out int infoStart, bool hasRevisions)
+        {
+            tagStart = infoStart = -1;
+            object start = null, rangeEnd = null;
+            AdjustRange(ref start, ref rangeEnd, @base, offset, length);
+            var range = _document.Range(ref start, ref rangeEnd);
+            var adj = FixInsertBookmarkRange(ref range, end, matchingText, hasRevisions);
+            if (adj < 0)
+            {
+                return null;
+            }
+            _insertTagOffset += adj;
+            tagStart = range.Start;
+            infoStart = range.End;
+
+            BookmarkTag tagToDelete;
+            if (!FindEmbeddedTagsWithinNewTag(range.Start, range.End, correctionText.Length, out tagToDelete))
+            {
+                return null;
+            }
+            if (tagToDelete != null)
+            {
+                DeleteTag(tagToDelete);
+            }
+
+            var bmt = new BookmarkTag
+            {
+                // Global matches become SGGlobalTags only when informational display is off, as in MatchListXmlNodes.
+                Type = !UserSettings.ShowInformational && global ? TagType.SGGlobalTag : TagType.SGTag,
+                MatchID = matchid,
+                StyleID = styleid,
+                RuleID = ruleid,
+                MatchingText = matchingText,
+                Suggestion = correctionText,
+                Global = global ? ((matchingText.Length > correctionText.Length) ? "2" : "1") : null,
+                IsInformational = String.IsNullOrEmpty(correctionText),
+                Range = range
+            };
+            bmt.SetFormattingFonts(range.Font);
+            InsertBookmarkTag(bmt);
+            return bmt.Bookmark == null ? null : bmt;
+        }
+
         public IStyleGuardTag InsertTag(
             Guid matchid,
             Guid styleid,

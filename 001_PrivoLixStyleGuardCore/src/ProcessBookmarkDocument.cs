@@ -393,6 +393,36 @@ namespace PrivoLix.StyleGuard.Core
         }
 
         /// <summary>
+        /// Applies each tag's suggestion to its range. The document is edited only; the caller removes the tags.
+        /// </summary>
+        protected override void ApplyMatchToTags(Variant tags, Variant curMatchTag, bool moveToEndOfWord, bool updateLastDocumentText)
+        {
+            try
+            {
+                var curBmt = (BookmarkTag)curMatchTag;
+                foreach (var tag in (BookmarkTags)tags)
+                {
+                    var r = tag.Range;
+                    var suggestion = tag.GetSuggestion();
+                    if (!string.IsNullOrWhiteSpace(suggestion))
+                    {
+                        ApplySuggestionToRange(suggestion, r);
+                        if (curBmt != null && curBmt.Range.Start == tag.Range.Start && moveToEndOfWord)
+                        {
+                            r.End = r.Start + suggestion.Length;
+                            r.Select();
+                        }
+                        IncrementUndoItemsDelegate(document, 1, updateLastDocumentText);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                StyleGuardTrace.Log(StyleGuardTraceType.Error, "ProcessBookmarkDocument: ApplyMatchToTags - Failed", e);
+            }
+        }
+
+        /// <summary>
         /// Based on tag id, applies an IGNORE REGEX to the rule for the session
         /// </summary>
         /// <param name="matchid"></param>
@@ -1060,7 +1090,7 @@ namespace PrivoLix.StyleGuard.Core
                             if (curStyle == null || rule.ParentStyle != curStyle)
                             {
                                 curStyle = null;
-                                if (rule.Type == RuleType.Regex)
+                                if (rule.Type == RuleType.RegularExpression)
                                 {
                                     foreach (Match m in rule.RegularExpression.Matches(text))
                                     {

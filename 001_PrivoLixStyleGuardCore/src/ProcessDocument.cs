@@ -293,7 +293,7 @@ namespace PrivoLix.StyleGuard.Core
                         // Extends past the matched key to the end of the whole word, keeping
                         // decimal separators inside numbers such as "3.14" or "1,000", so the next
                         // search never starts mid-word.
-                        while (wordEnd < docText.Length && (Util.IsAlphaNumeric(docText[wordEnd]) ||
+                        while (wordEnd < docText.Length && (Common.Util.IsAlphaNumeric(docText[wordEnd]) ||
                              ((docText[wordEnd] == '.' || docText[wordEnd] == ',') &&
                               (wordEnd + 1 < docText.Length) &&
                               (docText[wordEnd + 1] >= '0' && docText[wordEnd + 1] <= '9') )))
@@ -356,13 +356,13 @@ namespace PrivoLix.StyleGuard.Core
                             || currentStyle != rule.ParentStyle)
                         {
                             currentStyle = null;
-                            if (RuleType.Regex == rule.Type)
+                            if (RuleType.RegularExpression == rule.Type)
                             {
                                 foreach (Match mt in rule.RegularExpression.Matches(text))
                                 {
                                     Guid ruleId = Guid.NewGuid();
                                     Style theStyle = rule.ParentStyle;
-                                    int theRuleId = rule.ID;
+                                    Guid theRuleId = rule.ID;
                                     RuleScope ruleScope = rule.Scope;
 
                                     string alternate = String.Empty;

@@ -1000,7 +1000,7 @@ namespace PrivoLix.StyleGuard.Core
                         if (lastfoundStyle == null || rule.ParentStyle != lastfoundStyle)
                         {
                             lastfoundStyle = null;
-                            if (rule.Type == StyleRuleType.Regex)
+                            if (rule.Type == RuleType.RegularExpression)
                             {
                                 foreach (Match m in rule.RegularExpression.Matches(text))
                                 {
