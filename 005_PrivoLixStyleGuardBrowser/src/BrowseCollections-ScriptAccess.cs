@@ -52,7 +52,7 @@ namespace PrivoLix.StyleGuard.Browser
 
                 MessageBox.Show(string.Format("The collection '{0}' has been installed.", col.Name), MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                var source = _serverCollections.Find(c => c.ID.ToString() == refCollectionID);
+                var source = _serverCollections?.Find(c => c.ID.ToString() == refCollectionID);
 
                 if (source != null)
                 {
@@ -170,7 +170,7 @@ namespace PrivoLix.StyleGuard.Browser
                     {
                         using (var zip = new ZipFile(INSTALLED_STYLE_FILE_PATH))
                         {
-                            zip.Password = INSTALLED_STYLE_FILE_PATH.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase) ? StyleGuardSystem.ZipCustomPassword.Trim() : StyleGuardSystem.ZipPassword.Trim();
+                            zip.Password = INSTALLED_STYLE_FILE_PATH.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase) ? StyleGuardSystem.ZipCustomPassword?.Trim() : StyleGuardSystem.ZipPassword?.Trim();
 
                             foreach (var entry in zip)
                             {
@@ -205,7 +205,7 @@ namespace PrivoLix.StyleGuard.Browser
                     {
                         using (var zip = new ZipFile(TEMP_DOWNLOAD_STYLE_FILE_PATH))
                         {
-                            zip.Password = TEMP_DOWNLOAD_STYLE_FILE_PATH.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase) ? StyleGuardSystem.ZipCustomPassword.Trim() : StyleGuardSystem.ZipPassword.Trim();
+                            zip.Password = TEMP_DOWNLOAD_STYLE_FILE_PATH.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase) ? StyleGuardSystem.ZipCustomPassword?.Trim() : StyleGuardSystem.ZipPassword?.Trim();
                             zip.RemoveEntry("license.xml");
                             zip.AddFile(INSTALLED_LICENSE_FILE_PATH, "");
                             zip.Save();

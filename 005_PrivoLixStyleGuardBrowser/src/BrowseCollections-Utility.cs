@@ -310,7 +310,7 @@ namespace PrivoLix.StyleGuard.Browser
             {
                 string activationInfo;
 
-                if (ApplicationType.WordUIEmail == Core.Settings.CurrentAppType)
+                if (ApplicationType.Outlook == Core.Settings.CurrentAppType)
                 {
                     activationInfo = "<div style='text-align:left;'>This collection requires additional action to be viewable in this browser.</br></br>Start the appropriate Microsoft Office application and click on the &quot;Browse Collections&quot; button on the StyleGuard ribbon to activate this style collection.</div>";
                 }

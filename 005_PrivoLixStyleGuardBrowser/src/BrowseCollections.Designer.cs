@@ -262,6 +262,7 @@ namespace PrivoLix.StyleGuard.Browser
             this.button27.TabIndex = 35;
             this.button27.Text = "#";
             this.button27.UseVisualStyleBackColor = true;
+            this.button27.Click += new System.EventHandler(this.IndexButton_Click);
             // 
             // searchBox
             // 

@@ -177,7 +177,7 @@ namespace PrivoLix.StyleGuard.Browser
             if (displayWaitPanel) ShowWaitPanel();
             var allUserCollection = (styleCollectionFiles == null || styleCollectionFiles.Length == 0 || forceInit);
 
-            if (((StyleGuardSystem.IsSystemInitialized == StyleGuardSystem.SystemInitializationState.None) || forceInit))
+            if (((StyleGuardSystem.IsSystemInitialized == StyleGuardSystem.SystemInitializationState.NotInitialized) || forceInit))
             {
                 StyleGuardSystem.Init("F801C227-2B8C-4414-8665-8425265996B2", allUserCollection, true);
             }
