@@ -224,7 +224,7 @@ namespace PrivoLix.StyleGuard.Core
                     // returned as is, and nothing new is inserted.
                     if (!string.IsNullOrEmpty(nodeText) && nodeText.Length == matchingText.Length && string.Compare(nodeText, matchingText, true) == 0)
                     {
-                        return (IStyleGuardTag)node;
+                        return new XmlNodeTag(node);
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace PrivoLix.StyleGuard.Core
                 }
             }
 
-            return (IStyleGuardTag)newNode;
+            return newNode == null ? null : new XmlNodeTag(newNode);
         }
 
         private static int FixInsertNodeRange(ref Range rangeIn, int maxEnd, string matchingText, ref XMLNodes nodesInNewTag, bool hasRevisions)

@@ -581,7 +581,7 @@ namespace PrivoLix.StyleGuard.Core
             var nodesToDelete = new List<XMLNode>();
             try
             {
-                nodesToDelete.AddRange(_matchList.GetAllTagsByRuleID(ruleid).Cast<XMLNode>());
+                nodesToDelete.AddRange(_matchList.GetAllTagsByRuleID(ruleid).Select(tag => tag.XmlNode));
                 foreach (XMLNode node in nodesToDelete)
                     node.Delete();
             }
@@ -1374,10 +1374,10 @@ namespace PrivoLix.StyleGuard.Core
 
             try
             {
-                foreach (XMLNode node in _matchList.GetAllTagsByMatchID(matchid))
+                foreach (XmlNodeTag tag in _matchList.GetAllTagsByMatchID(matchid))
                 {
                     ++commentCount;
-                    var tag = new XmlNodeTag(node);
+                    var node = tag.XmlNode;
 
                     string suggestion = tag.GetSuggestion();
                     // Tags with a null suggestion get no comment. An empty suggestion gets a

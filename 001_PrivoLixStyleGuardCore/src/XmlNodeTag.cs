@@ -14,7 +14,7 @@ namespace PrivoLix.StyleGuard.Core {
 		/// Binds the "x" prefix used by every XPath below. Each query matches either an SGTag or an
 		/// SGGlobalTag root element.
 		/// </summary>
-		private const string prefixMapping = "xmlns:x=\"http://tagging.example/StyleGuard.xsd\"";
+		private const string prefixMapping = "xmlns:x=\"http://style-guard.com/StyleGuard.xsd\"";
 		private const string xPathSelectNodesGlobal = "(/x:SGTag|/x:SGGlobalTag)/@global";
 		private const string xPathSelectNodesMatchId = "(/x:SGTag|/x:SGGlobalTag)/@matchid";
 		private string _name;
@@ -291,7 +291,7 @@ namespace PrivoLix.StyleGuard.Core {
 			object newRange = Range.Duplicate;
 
 			// Create a new XMLNode with the new tag type and the same range as the original
-			XMLNode newNode = XmlNode.OwnerDocument.Content.Document.XMLNodes.Add(newTagType.ToString(), "http://tagging.example/StyleGuard.xsd", ref newRange);
+			XMLNode newNode = XmlNode.OwnerDocument.Content.Document.XMLNodes.Add(newTagType.ToString(), "http://style-guard.com/StyleGuard.xsd", ref newRange);
 
 			// Copy the original attributes
 			for (int i = XmlNode.Attributes.Count; i > 0; i--) {
