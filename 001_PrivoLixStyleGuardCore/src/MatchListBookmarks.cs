@@ -397,7 +397,7 @@ namespace PrivoLix.StyleGuard.Core
                 try
                 {
                     EnableShowHiddenBookmarks();
-                    while (firstTag == null && left <= docLen)
+                    while (firstTag == null && left < docLen)
                     {
                         var docBookmarks = GetObjectsInRange(left, right);
                         if (docBookmarks != null && docBookmarks.Count > 0)

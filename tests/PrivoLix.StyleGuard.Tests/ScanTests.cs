@@ -128,6 +128,10 @@ namespace PrivoLix.StyleGuard.Tests
             int distance = process.DefaultTagSearchDistance;
             var nearest = (IStyleGuardTag)process.GetNearestTag(tags[2].Range.Start - 3, ref distance, SearchDirection.BackwardAndForward);
             Assert.Equal(tags[2].Range.Start, nearest.Range.Start);
+
+            // Tagged text deleted before the next scan: no first tag, and the search ends.
+            doc.Content.Text = "Plain text.";
+            Assert.Null(process.FindTagByLocation(TagLocation.First));
         }
 
         [Theory, InlineData(false), InlineData(true)]
