@@ -41,7 +41,7 @@ namespace PrivoLix.StyleGuard.Outlook
 
 			document = doc;
 
-			InitializeTaggingMode(_inspectorWrapper.UseBookmarksForTagging ? TaggingMode.BookmarkTags : TaggingMode.StyleGuardTaggedSpans);
+			InitializeTaggingMode(_inspectorWrapper.UseBookmarksForTagging ? TaggingMode.Bookmarks : TaggingMode.XmlNodes);
 		}
 
 		protected override void StyleGuard_Load(object sender, EventArgs e) {
@@ -118,8 +118,9 @@ namespace PrivoLix.StyleGuard.Outlook
 			// are replaced. The timer is restarted only after the new mode is set and saved.
 			Globals.ThisAddIn.StopProcessing(null, false, true, null, true);
 			InitializeTaggingMode(newTaggingMode);
-			Globals.ThisAddIn.UseBookmarkTagging = newTaggingMode.Equals(TaggingMode.BookmarkTags);
+			Globals.ThisAddIn.UseBookmarkTagging = newTaggingMode.Equals(TaggingMode.Bookmarks);
 			UserSettings.TaggingModePreference = newTaggingMode;
+			UserSettings.Save(false);
 			Globals.ThisAddIn.StartDocProcessingTimer();
 		}
 	}

@@ -72,6 +72,11 @@ namespace PrivoLix.StyleGuard.UI
         protected Document document { get; set; }
         protected StyleHistory StyleHistory { get; set; }
         protected PanelDisplayType CurrentPanelDisplay { get; set; }
+        public ProcessDocumentBase ProcessDocument { get; protected set; }
+        /// <summary>
+        /// The last HTML written to the pane (the browser may have no engine to show it).
+        /// </summary>
+        public string PanelText { get; private set; }
 
         /// <summary>
         /// Starts at -1, so the first paused call never matches a real undo count.
@@ -80,7 +85,7 @@ namespace PrivoLix.StyleGuard.UI
         public bool RescanNeeded;
         public bool RescanRequestedByUser;
 
-        public TaggingMode DocumentTaggingMode = TaggingMode.FlattenedXmlNodes;
+        public TaggingMode DocumentTaggingMode = TaggingMode.XmlNodes;
         private MatchChangeType _curChangeType;
         private object _lastNearest;
         private bool _pauseProcessing;
@@ -121,7 +126,7 @@ namespace PrivoLix.StyleGuard.UI
             messages += StyleGuardSystem.GetAppRegistryValue("InfoMessage");
             messages += StyleGuardSystem.GetAppRegistryValue("UpdateMessage");
             // BlankPage takes the data path, the page title and the message HTML.
-            MainBrowser.DocumentText = string.Format(BlankPage, StyleGuardSystem.DataPath, "Welcome", messages);
+            MainBrowser.DocumentText = PanelText = string.Format(BlankPage, StyleGuardSystem.DataPath, "Welcome", messages);
             CurrentPanelDisplay = PanelDisplayType.Welcome;
         }
 
@@ -145,13 +150,13 @@ namespace PrivoLix.StyleGuard.UI
 
         protected void InitializeTaggingMode(TaggingMode taggingMode)
         {
-            StyleGuardTrace.Debug(StyleGuardTraceType.Info, "Initialize Tagging Mode == " + taggingMode);
+            StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "Initialize Tagging Mode == " + taggingMode);
             DocumentTaggingMode = taggingMode;
             // An unknown mode keeps the previous processor. The delegate lets the processor add
             // undo items.
             switch (DocumentTaggingMode)
             {
-                case TaggingMode.FlattenedXmlNodes:
+                case TaggingMode.XmlNodes:
                     ProcessDocument = new ProcessXmlNodeDocument(document)
                     {
                         IncrementUndoItemsDelegate = IncrementUndoItems
@@ -198,6 +203,7 @@ namespace PrivoLix.StyleGuard.UI
         {
             try
             {
+                PanelText = s;
                 // Locking on MainBrowser serialises the writes made from this class. The text is
                 // dropped when no document or body is loaded yet.
                 lock (MainBrowser)
@@ -243,6 +249,7 @@ namespace PrivoLix.StyleGuard.UI
         {
             try
             {
+                PanelText = s;
                 lock (MainBrowser)
                 {
                     this.MainBrowser.DocumentText = s;
@@ -291,7 +298,7 @@ namespace PrivoLix.StyleGuard.UI
         private bool ShowMatchNearChange(int location, bool markup, int distance)
         {
             int d = distance < 0 ? ProcessDocument.DefaultTagSearchDistance : distance;
-            object match = ProcessDocument.GetNearestTag(location, ref d, SearchDirection.Both);
+            object match = ProcessDocument.GetNearestTag(location, ref d, SearchDirection.BackwardAndForward);
             if (match != null)
             {
                 if (_lastNearest == null || _lastNearest != match)
@@ -443,7 +450,7 @@ namespace PrivoLix.StyleGuard.UI
                         {
                             var origDocRangeStart = docRange.Start;
                             var origDocRangeEnd = docRange.End;
-                            StyleGuardTrace.Log(StyleGuardTraceType.Info, string.Format("\t++ In ProcessTaggedDocument: start = {0}, end = {1},  document.Text content = -->{2}<--\n",
+                            StyleGuardTrace.Log(StyleGuardTraceType.Informational, string.Format("\t++ In ProcessTaggedDocument: start = {0}, end = {1},  document.Text content = -->{2}<--\n",
                                 startIn, endIn, documentText.Substring(startIn, Math.Min(endIn, documentText.Length) - startIn)));
 
                             var findRange = docRange.Duplicate;
@@ -524,7 +531,7 @@ namespace PrivoLix.StyleGuard.UI
                             IEnumerable enumerable = null;
                             switch (DocumentTaggingMode)
                             {
-                                case TaggingMode.FlattenedXmlNodes:
+                                case TaggingMode.XmlNodes:
                                     enumerable = docRange.XMLNodes;
                                     break;
                                 case TaggingMode.Bookmarks:
@@ -548,7 +555,7 @@ namespace PrivoLix.StyleGuard.UI
 
                                     // Only Match and StyleCategory tags are candidates for
                                     // deletion.
-                                    if (!((match.Name.StartsWith(TagType.Match.ToString()) || match.Name.StartsWith(TagType.StyleCategory.ToString()))))
+                                    if (!((match.Name.StartsWith(TagType.SGTag.ToString()) || match.Name.StartsWith(TagType.SGGlobalTag.ToString()))))
                                     {
                                         continue;
                                     }
@@ -676,7 +683,7 @@ namespace PrivoLix.StyleGuard.UI
                             // document-level match list; a partial scan leaves both as they were.
                             SetActiveDocumentSize(document);
                             ProcessDocument.RebuildDocLevelMatchList();
-                            StyleGuardTrace.Log(StyleGuardTraceType.Info, string.Format("ProcessTaggedDocument: {0:N0} characters ({1:N2} seconds)", processedTextLength, (DateTime.Now - procDocStartTime).TotalSeconds));
+                            StyleGuardTrace.Log(StyleGuardTraceType.Informational, string.Format("ProcessTaggedDocument: {0:N0} characters ({1:N2} seconds)", processedTextLength, (DateTime.Now - procDocStartTime).TotalSeconds));
                             // For a completed scan, the shown count switches from the summed
                             // paragraph lengths to the length of the whole returned text.
                             UpdateProgressInfo(processedCount: processTexts.Length);
@@ -701,7 +708,7 @@ namespace PrivoLix.StyleGuard.UI
                 }
                 else
                 {
-                    StyleGuardTrace.Log(StyleGuardTraceType.Warn, "In ProcessTaggedDocument: Failed to lockObj.\n");
+                    StyleGuardTrace.Log(StyleGuardTraceType.Warning, "In ProcessTaggedDocument: Failed to lockObj.\n");
                     // Without the lock, the caller gets the first start characters of
                     // documentText. For example, start 120 on a 500-character text returns
                     // characters 0 to 119. If the text is null, empty or no longer than start,
@@ -799,7 +806,7 @@ namespace PrivoLix.StyleGuard.UI
             var next = node.NextSibling;
             while (next != null)
             {
-                if (next.BaseName == TagType.Match.ToString()) break;
+                if (next.BaseName == TagType.SGTag.ToString()) break;
                 next = next.NextSibling;
             }
             return next;
@@ -810,7 +817,7 @@ namespace PrivoLix.StyleGuard.UI
             var prev = node.PreviousSibling;
             while (prev != null)
             {
-                if (prev.BaseName == TagType.Match.ToString()) break;
+                if (prev.BaseName == TagType.SGTag.ToString()) break;
                 prev = prev.PreviousSibling;
             }
             return prev;
@@ -834,7 +841,7 @@ namespace PrivoLix.StyleGuard.UI
             }
             catch (Exception)
             {
-                StyleGuardTrace.Debug(StyleGuardTraceType.Info, "Error processing help request.");
+                StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "Error processing help request.");
             }
         }
 
@@ -864,7 +871,7 @@ namespace PrivoLix.StyleGuard.UI
             }
             catch (Exception ex)
             {
-                StyleGuardTrace.Debug(StyleGuardTraceType.Info, "FindMatch failed.", ex);
+                StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "FindMatch failed.", ex);
             }
         }
 
@@ -963,7 +970,7 @@ namespace PrivoLix.StyleGuard.UI
                             // Track changes is turned off only around deleting tags, after the
                             // replacements are made. The finally turns it back on; startUndo and
                             // startTrackChanges are still -1 if the lock was never taken.
-                            Util.TemporaryDisableTrackChanges(document, ref startUndo, ref startTrackChanges);
+                            Util.TemporaryDisableTrackChanges(document, out startUndo, out startTrackChanges);
                             ProcessDocument.DeleteTags(matchesToDelete);
 
                             // Do not reprocess the whole document
@@ -1040,6 +1047,17 @@ namespace PrivoLix.StyleGuard.UI
         }
 
         public delegate void ShowMatchedIssueFunc(Object matchedTag, MatchChangeType changeType);
+
+        public void ShowMatchedIssue(Object matchedTag, MatchChangeType changeType)
+        {
+            if (matchedTag == null) return;
+            if (MainBrowser.InvokeRequired)
+            {
+                Invoke(new ShowMatchedIssueFunc(ShowMatchedIssue), matchedTag, changeType);
+                return;
+            }
+            _ShowMatchedIssue(matchedTag as IStyleGuardTag ?? ProcessDocument.GetTag(matchedTag), changeType);
+        }
         public abstract Selection GetActiveDocumentSelection(Document document);
 
         public Boolean ShowMatchNearSelection(Selection selection, int distance)
@@ -1240,7 +1258,7 @@ namespace PrivoLix.StyleGuard.UI
 
                     var historyEntry = new HistoryStyleEntry
                     {
-                        Type = HistoryStyleEntryType.Id,
+                        Type = HistoryStyleEntryType.ByName,
                         Name = sg.Name
                     };
                     StyleHistory.AddEntry(historyEntry);
@@ -1445,10 +1463,10 @@ namespace PrivoLix.StyleGuard.UI
                         BlankTabPage, StyleGuardSystem.DataPath, itemNavTmpl, sourceEql));
                 }
                 CurrentPanelDisplay = PanelDisplayType.StyleDetails;
-                var currentIssueIndex = ProcessDocument.GetTagIndex(tag);
+                var currentIssueIndex = ProcessDocument.GetTagIndex(sgTagIn);
                 UpdateProgressInfo(issueCount: ProcessDocument.GetTotalCurrentTagCount(), currentIssueIndex: currentIssueIndex);
 
-                StyleGuardTrace.Debug(StyleGuardTraceType.Info, "ShowMatchedIssue: Done Displaying Issue in SG Pane");
+                StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "ShowMatchedIssue: Done Displaying Issue in SG Pane");
             }
             catch (Exception ex)
             {
@@ -1463,19 +1481,19 @@ namespace PrivoLix.StyleGuard.UI
 
             switch (entry.Type)
             {
-                case HistoryStyleEntryType.SourceID:
+                case HistoryStyleEntryType.BySourceID:
                     ShowStyleBySourceID("", "", entry.SourceId);
                     break;
-                case HistoryStyleEntryType.Id:
+                case HistoryStyleEntryType.ByName:
                     ShowStyleByName(null, null, entry.Name);
                     break;
-                case HistoryStyleEntryType.QueryResults:
+                case HistoryStyleEntryType.AllStylesWithDescription:
                     ShowAllStyles(entry.Name, null, entry.Name);
                     break;
-                case HistoryStyleEntryType.SpellResults:
+                case HistoryStyleEntryType.AllStyles:
                     ShowAllStyles(null, null, entry.Name);
                     break;
-                case HistoryStyleEntryType.Letter:
+                case HistoryStyleEntryType.BySection:
                     ShowAllStyles(null, entry.Section, null);
                     break;
             }
@@ -1491,7 +1509,7 @@ namespace PrivoLix.StyleGuard.UI
             var historyEntry = new HistoryStyleEntry
             {
                 Name = name,
-                Type = HistoryStyleEntryType.Id
+                Type = HistoryStyleEntryType.ByName
             };
             StyleHistory.AddEntry(historyEntry);
             var indexToolbarContent = BuildIndexToolbarContent(section);
@@ -1544,7 +1562,7 @@ namespace PrivoLix.StyleGuard.UI
             var historyEntry = new HistoryStyleEntry
             {
                 SourceId = sourceID,
-                Type = HistoryStyleEntryType.SourceID
+                Type = HistoryStyleEntryType.BySourceID
             };
             StyleHistory.AddEntry(historyEntry);
             var indexToolbarContent = BuildIndexToolbarContent(section);
@@ -1604,15 +1622,15 @@ namespace PrivoLix.StyleGuard.UI
             var historyEntry = new HistoryStyleEntry();
             if (!string.IsNullOrEmpty(stylename) && !string.IsNullOrEmpty(filter))
             {
-                historyEntry.Type = HistoryStyleEntryType.QueryResults;
+                historyEntry.Type = HistoryStyleEntryType.AllStylesWithDescription;
             }
             else if (!string.IsNullOrEmpty(stylename))
             {
-                historyEntry.Type = HistoryStyleEntryType.SpellResults;
+                historyEntry.Type = HistoryStyleEntryType.AllStyles;
             }
             else
             {
-                historyEntry.Type = HistoryStyleEntryType.Letter;
+                historyEntry.Type = HistoryStyleEntryType.BySection;
             }
             historyEntry.Name = stylename;
             historyEntry.Section = section;
@@ -1923,12 +1941,12 @@ namespace PrivoLix.StyleGuard.UI
         {
             if (!_pauseProcessing)
             {
-                StyleGuardTrace.Debug(StyleGuardTraceType.Info, "PauseProcessingBtn_Click: Processing Paused");
+                StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "PauseProcessingBtn_Click: Processing Paused");
                 UpdateProgressStatus(ProgressBarStatus.Paused);
             }
             else
             {
-                StyleGuardTrace.Debug(StyleGuardTraceType.Info, "PauseProcessingBtn_Click: Processing Paused");
+                StyleGuardTrace.Debug(StyleGuardTraceType.Informational, "PauseProcessingBtn_Click: Processing Paused");
                 UpdateProgressStatus(ProgressBarStatus.Running);
             }
         }
@@ -1960,7 +1978,7 @@ namespace PrivoLix.StyleGuard.UI
 
         public void Invalidate(String ruleid)
         {
-            StyleGuardTrace.Debug(StyleGuardTraceType.Info, string.Format("StyleGuard: Invalidate called with ruleID == {0}", ruleid ?? "null"));
+            StyleGuardTrace.Debug(StyleGuardTraceType.Informational, string.Format("StyleGuard: Invalidate called with ruleID == {0}", ruleid ?? "null"));
             // Runs on its own thread, so the caller does not wait up to ten seconds for the lock.
             // UI updates from it go through Invoke. A rule ID removes only that rule's tags; null
             // clears the dictionary and all tags and returns to the summary.
@@ -1990,7 +2008,7 @@ namespace PrivoLix.StyleGuard.UI
                         }
                         else
                         {
-                            StyleGuardTrace.Log(StyleGuardTraceType.Warn, "Failed to lockObj in function Invalidate.\n");
+                            StyleGuardTrace.Log(StyleGuardTraceType.Warning, "Failed to lockObj in function Invalidate.\n");
                         }
                     }
                 }
@@ -2013,7 +2031,7 @@ namespace PrivoLix.StyleGuard.UI
 
         public void UpdateTaskPaneDisplay(Int64 startTime, int oldErrorCount)
         {
-            if (StyleGuardSystem.TraceLevel != StyleGuardTraceType.Default
+            if (StyleGuardSystem.TraceLevel != StyleGuardTraceType.None
                 || System.Diagnostics.Debugger.IsAttached)
             {
                 // startTime is in DateTime ticks. The elapsed time is shown only with tracing on

@@ -22,6 +22,12 @@ namespace PrivoLix.StyleGuard
         {
         }
 
+        public StyleGuard(Document doc) : base(doc)
+        {
+            StyleHistory = new StyleHistory();
+            InitializeTaggingMode(ThisAddIn.UseBookmarkTagging ? TaggingMode.Bookmarks : TaggingMode.XmlNodes);
+        }
+
         #endregion
 
         #region Protected Methods
@@ -136,6 +142,7 @@ namespace PrivoLix.StyleGuard
 
             // persist this for future use
             UserSettings.TaggingModePreference = newTaggingMode;
+            UserSettings.Save(false);
 
             // This restarts scanning from scratch under the new mode.
             ThisAddIn.StartDocProcessingTimer();
