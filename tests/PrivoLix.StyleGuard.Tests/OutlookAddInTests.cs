@@ -36,6 +36,9 @@ namespace PrivoLix.StyleGuard.Tests
             UserSettings.ShowIssues = true;
             TestFiles.LoadMini(_dir);
             var outlook = new OutlookApplication();
+            // Outlook's UI thread already pumps messages when add-ins start; under Mono a timer started on a thread
+            // with no message queue yet never ticks.
+            System.Windows.Forms.Application.DoEvents();
             new ThisAddIn(outlook).Startup();
             _doc = (Document)outlook.Inspectors.Add(new MailItem { BodyFormat = format, Body = Reply }).WordEditor;
             _pane = OutlookGlobals.ThisAddIn.InspectorWrappers.Single().Control;
