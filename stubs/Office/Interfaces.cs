@@ -149,6 +149,7 @@ namespace Microsoft.Office.Interop.Word
     public interface Comment
     {
         Range Scope { get; }
+        Range Range { get; }
     }
 
     [ComImport, Guid("5C0B3F2E-0001-4000-8000-00000000000C")]

@@ -438,8 +438,15 @@ namespace Microsoft.Office.Interop.Word
     class CommentImpl : Comment
     {
         internal readonly WRange R;
-        internal CommentImpl(WRange r) { R = r; }
+        internal CommentImpl(WRange r, object text)
+        {
+            R = r;
+            // The comment's own text lives in a document of its own, as Word keeps it in the comments story.
+            Range = new WordDocument(r.D.App, "Comment").Content;
+            Range.Text = text as string;
+        }
         public Range Scope => R.Duplicate;
+        public Range Range { get; }
     }
 
     class CommentsImpl : Items, Comments
@@ -451,7 +458,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Comment Add(Range Range, ref object Text)
         {
-            var c = new CommentImpl((WRange)Range.Duplicate);
+            var c = new CommentImpl((WRange)Range.Duplicate, Text);
             d.Cmts.Add(c);
             return c;
         }

@@ -169,7 +169,7 @@ namespace PrivoLix.StyleGuard.Tests
         }
 
         [Theory, InlineData(false), InlineData(true)]
-        public void CommentIsAddedAtTheMatch(bool bookmarks)
+        public void CommentAtTheMatchHoldsItsSuggestion(bool bookmarks)
         {
             var doc = NewDocument();
             var process = Scan(doc, bookmarks);
@@ -178,6 +178,7 @@ namespace PrivoLix.StyleGuard.Tests
 
             var comment = doc.Content.Comments.Cast<Comment>().Single();
             Assert.Equal("colour", comment.Scope.Text);
+            Assert.Contains("Replace <colour> with <color>", comment.Range.Text);
         }
 
         [Theory, InlineData(false), InlineData(true)]
