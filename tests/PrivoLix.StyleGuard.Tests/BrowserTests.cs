@@ -99,6 +99,8 @@ namespace PrivoLix.StyleGuard.Tests
                                 answer(dialog);
                             }
                         };
+                        // Under Mono a timer started on a thread without a message queue never ticks.
+                        Application.DoEvents();
                         timer.Start();
                         form.Show();
                         Pump(() => State(form) == "Completed" || State(form) == "Failed");
