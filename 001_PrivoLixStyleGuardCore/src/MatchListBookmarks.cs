@@ -85,7 +85,7 @@ namespace PrivoLix.StyleGuard.Core
             infoStart = range.End;
 
             BookmarkTag tagToDelete;
-            if (!FindEmbeddedTagsWithinNewTag(range.Start, range.End, correctionText.Length, out tagToDelete))
+            if (!FindEmbeddedTagsWithinNewTag(range.Start, range.End, correctionText?.Length ?? 0, out tagToDelete))
             {
                 return null;
             }
@@ -103,7 +103,7 @@ namespace PrivoLix.StyleGuard.Core
                 RuleID = ruleid,
                 MatchingText = matchingText,
                 Suggestion = correctionText,
-                Global = global ? ((matchingText.Length > correctionText.Length) ? "2" : "1") : null,
+                Global = global ? ((matchingText.Length > (correctionText?.Length ?? 0)) ? "2" : "1") : null,
                 IsInformational = String.IsNullOrEmpty(correctionText),
                 Range = range
             };

@@ -240,7 +240,7 @@ namespace PrivoLix.StyleGuard.Core
                 {
                     // Runs only after the range is fixed, because the overlap test uses the
                     // corrected start and end.
-                    bool delIt = FindEmbeddedTagsWithinNewTag(newRange.Start, newRange.End, correctionText.Length, out tagToDelete);
+                    bool delIt = FindEmbeddedTagsWithinNewTag(newRange.Start, newRange.End, correctionText?.Length ?? 0, out tagToDelete);
                     insertTagOffset += adj;
                     if (tagToDelete != null)
                     {

@@ -38,7 +38,9 @@ namespace PrivoLix.StyleGuard.Tests
             "<Style id=\"6f1c2a53-0000-4000-8000-000000000040\" name=\"typo\" description=\"Typo\" importance=\"6\" category=\"Dictionary_Terms\">" +
             "<Rule id=\"6f1c2a53-0000-4000-8000-000000000041\" type=\"Javascript\" category=\"Error\"" +
             " match=\"var re = /teh/g, m; while ((m = re.exec(wordDoc)) != null) AddMatch(m.index, m[0].length);\"" +
-            " suggest=\"for (var i = 0; i &lt; matches.length / 2; i++) FixMatch(i, 'the');\"/></Style></Styles>";
+            " suggest=\"FixMatch(0, 'the');\"/></Style>" +
+            "<Style id=\"6f1c2a53-0000-4000-8000-000000000050\" name=\"percent\" description=\"Use %\" importance=\"6\" category=\"Dictionary_Terms\">" +
+            "<Rule id=\"6f1c2a53-0000-4000-8000-000000000051\" match=\"5 percent\" suggest=\"5%\" type=\"RegularExpression\" category=\"Error\"/></Style></Styles>";
 
         private static Document NewDocument(string text = Text, string styles = TestFiles.MiniStyles)
         {
@@ -78,10 +80,11 @@ namespace PrivoLix.StyleGuard.Tests
         [Theory, InlineData(false), InlineData(true)]
         public void JavascriptRuleTagsEachMatchWithItsFix(bool bookmarks)
         {
-            var doc = NewDocument("Fix teh typo and teh other.", ScriptStyles);
+            var doc = NewDocument("Fix teh typo and teh other of 5 percent.", ScriptStyles);
             var process = Scan(doc, bookmarks);
 
-            Assert.Equal("teh>the@typo teh>the@typo", Describe(Tags(process, doc)));
+            // The script fixes the first match only: the second is tagged with no suggestion, and the later rule still runs.
+            Assert.Equal("teh>the@typo teh>@typo 5 percent>5%@percent", Describe(Tags(process, doc)));
         }
 
         [Theory, InlineData(false), InlineData(true)]
