@@ -69,8 +69,20 @@ namespace PrivoLix.StyleGuard.Outlook
 		private void Inspectors_NewInspector(Inspector inspector) {
 			var mail = inspector.CurrentItem as MailItem;
 			if (mail != null && !mail.Sent) {
-				InspectorWrappers.Add(new InspectorWrapper(inspector));
+				var wrapper = new InspectorWrapper(inspector);
+				InspectorWrappers.Add(wrapper);
+				((InspectorEvents_10_Event)inspector).Close += () => Inspector_Close(wrapper);
 			}
+		}
+
+		/// <summary>
+		/// As the Word add-in does for a closing document: the mail's tags come out, its pane is disposed and its
+		/// wrapper dropped, so the timer goes on with the other mails.
+		/// </summary>
+		private void Inspector_Close(InspectorWrapper wrapper) {
+			StopProcessing(wrapper.Document, false, true, null, false);
+			wrapper.TaskPane.Dispose();
+			InspectorWrappers.Remove(wrapper);
 		}
 
 		public void StartDocProcessingTimer() {

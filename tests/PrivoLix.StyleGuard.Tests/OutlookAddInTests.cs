@@ -7,8 +7,10 @@ using Microsoft.Office.Interop.Word;
 using PrivoLix.StyleGuard.Core;
 using PrivoLix.StyleGuard.Outlook;
 using Xunit;
+using Inspector = Microsoft.Office.Interop.Outlook.Inspector;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using OlBodyFormat = Microsoft.Office.Interop.Outlook.OlBodyFormat;
+using OlInspectorClose = Microsoft.Office.Interop.Outlook.OlInspectorClose;
 using OutlookGlobals = PrivoLix.StyleGuard.Outlook.Globals;
 using OutlookAddIn = PrivoLix.StyleGuard.Outlook.StyleGuard;
 using OutlookApplication = Microsoft.Office.Interop.Outlook.Application;
@@ -24,6 +26,7 @@ namespace PrivoLix.StyleGuard.Tests
         // A reply: the quoted message's header block ("From:" ... manual line break "Sent:" ...) is not checked.
         private const string Reply = "The colour of the sky is grey.\rFrom: Ann\vSent: Monday\vSubject: grey colour\rIt was grey.\r";
         private string _dir;
+        private Inspector _inspector;
         private Document _doc;
         private OutlookAddIn _pane;
 
@@ -40,7 +43,8 @@ namespace PrivoLix.StyleGuard.Tests
             // with no message queue yet never ticks.
             System.Windows.Forms.Application.DoEvents();
             new ThisAddIn(outlook).Startup();
-            _doc = (Document)outlook.Inspectors.Add(new MailItem { BodyFormat = format, Body = Reply }).WordEditor;
+            _inspector = outlook.Inspectors.Add(new MailItem { BodyFormat = format, Body = Reply });
+            _doc = (Document)_inspector.WordEditor;
             _pane = OutlookGlobals.ThisAddIn.InspectorWrappers.Single().Control;
         }
 
@@ -86,6 +90,16 @@ namespace PrivoLix.StyleGuard.Tests
             Pump(() => _pane.ProcessDocument.GetTotalCurrentTagCount() == 3);
             Assert.Equal(new[] { "colour", "grey", "grey" }, TaggedTexts());
             Assert.Equal(Reply, _doc.Content.Text);
+
+            // A second mail; the first is closed, then the second edited: it goes on being scanned.
+            var other = (Document)OutlookGlobals.ThisAddIn.Application.Inspectors.Add(new MailItem { HTMLBody = "<p>A colour.</p>" }).WordEditor;
+            var otherPane = OutlookGlobals.ThisAddIn.InspectorWrappers[1].Control;
+            Pump(() => otherPane.ProcessDocument.GetTotalCurrentTagCount() == 1);
+            _inspector.Close(OlInspectorClose.olDiscard);
+            Assert.Equal(0, _doc.XMLNodes.Count);
+            Assert.Same(otherPane, OutlookGlobals.ThisAddIn.InspectorWrappers.Single().Control);
+            other.Content.Text = "A grey colour.\r";
+            Pump(() => otherPane.ProcessDocument.GetTotalCurrentTagCount() == 2);
         }
 
         [Fact]
