@@ -20,239 +20,239 @@ namespace Microsoft.Office.Interop.Word
     // selection moves; Document.Close() raises DocumentBeforeClose.
     public class ApplicationClass : Application
     {
-        internal readonly List<WordDocument> Docs = new List<WordDocument>();
+        internal readonly List<WordDocument> OpenDocuments = new List<WordDocument>();
         WordDocument active;
         int opened;
         WordDocument Active => active ?? throw new COMException("This command is not available because no document is open.");
         public Document ActiveDocument => Active;
-        public Window ActiveWindow => Active.Win;
+        public Window ActiveWindow => Active.Window;
         public CommandBars CommandBars { get; } = new Items(() => new object[0]);
         public Documents Documents => new DocumentsImpl(this);
         public bool ScreenUpdating { get; set; } = true;
-        public Selection Selection => Active.Sel;
+        public Selection Selection => Active.Selection;
         public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
         public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
 
         internal Document Open()
         {
-            Docs.Add(active = new WordDocument(this, "Document" + ++opened));
+            OpenDocuments.Add(active = new WordDocument(this, "Document" + ++opened));
             return active;
         }
 
-        internal void Close(WordDocument d)
+        internal void Close(WordDocument document)
         {
             bool cancel = false;
-            DocumentBeforeClose?.Invoke(d, ref cancel);
+            DocumentBeforeClose?.Invoke(document, ref cancel);
             if (cancel) return;
-            Docs.Remove(d);
-            if (active == d) active = Docs.LastOrDefault();
+            OpenDocuments.Remove(document);
+            if (active == document) active = OpenDocuments.LastOrDefault();
         }
 
-        internal void Selected(Selection s) => WindowSelectionChange?.Invoke(s);
+        internal void Selected(Selection selection) => WindowSelectionChange?.Invoke(selection);
     }
 
     class DocumentsImpl : Items, Documents
     {
         readonly ApplicationClass app;
-        internal DocumentsImpl(ApplicationClass app) : base(() => app.Docs.ToList()) { this.app = app; }
+        internal DocumentsImpl(ApplicationClass app) : base(() => app.OpenDocuments.ToList()) { this.app = app; }
         public Document Add(ref object Template, ref object NewTemplate, ref object DocumentType, ref object Visible) => app.Open();
     }
 
     class WordDocument : Document
     {
         internal const char Mark = '\uE000';
-        internal const int Mixed = 9999999, Auto = (int)WdColor.wdColorAutomatic;
-        internal readonly StringBuilder T = new StringBuilder();
-        internal readonly List<int> U = new List<int>(), C = new List<int>(); // underline and its colour, per character
-        internal readonly List<BookmarkImpl> Bms = new List<BookmarkImpl>();
+        internal const int Mixed = 9999999, Automatic = (int)WdColor.wdColorAutomatic;
+        internal readonly StringBuilder Characters = new StringBuilder();
+        internal readonly List<int> Underlines = new List<int>(), UnderlineColors = new List<int>(); // underline and its colour, per character
+        internal readonly List<BookmarkImpl> BookmarkList = new List<BookmarkImpl>();
         internal readonly List<Node> Nodes = new List<Node>();
-        internal readonly List<CommentImpl> Cmts = new List<CommentImpl>();
+        internal readonly List<CommentImpl> CommentList = new List<CommentImpl>();
         internal bool ShowHidden;
-        internal readonly SelectionImpl Sel;
-        internal readonly WindowImpl Win;
-        readonly List<WeakReference> live = new List<WeakReference>();
-        internal readonly ApplicationClass App;
+        internal readonly SelectionImpl Selection;
+        internal readonly WindowImpl Window;
+        readonly List<WeakReference> trackedRanges = new List<WeakReference>();
+        internal readonly ApplicationClass OwnerApplication;
 
-        internal WordDocument(ApplicationClass app, string name)
+        internal WordDocument(ApplicationClass application, string name)
         {
-            App = app;
+            OwnerApplication = application;
             Name = name;
-            Insert(0, "\r", 0, Auto);
-            Sel = new SelectionImpl(new WRange(this, 0, 0));
-            Win = new WindowImpl(Sel);
+            Insert(0, "\r", 0, Automatic);
+            Selection = new SelectionImpl(new RangeImpl(this, 0, 0));
+            Window = new WindowImpl(Selection);
         }
 
-        internal int Len => T.Length;
-        public Window ActiveWindow => Win;
-        public Application Application => App;
+        internal int Length => Characters.Length;
+        public Window ActiveWindow => Window;
+        public Application Application => OwnerApplication;
         public Bookmarks Bookmarks => new BookmarksImpl(this, null);
-        public Range Content => new WRange(this, 0, Len);
+        public Range Content => new RangeImpl(this, 0, Length);
         public string Name { get; }
         public Revisions Revisions { get; } = new RevisionsImpl();
         public bool TrackRevisions { get; set; }
-        public Windows Windows => new Items(() => new[] { Win });
+        public Windows Windows => new Items(() => new[] { Window });
         public XMLNodes XMLNodes => new NodesImpl(this, () => Ordered(Nodes), null, null);
-        public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => App.Close(this);
-        public int ComputeStatistics(WdStatistic Statistic, ref object IncludeFootnotesAndEndnotes) => Regex.Matches(Visible(0, Len, null), @"\S+").Count;
-        public Range Range(ref object Start, ref object End) => new WRange(this, Num(Start, 0), Num(End, Len));
+        public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => OwnerApplication.Close(this);
+        public int ComputeStatistics(WdStatistic Statistic, ref object IncludeFootnotesAndEndnotes) => Regex.Matches(Visible(0, Length, null), @"\S+").Count;
+        public Range Range(ref object Start, ref object End) => new RangeImpl(this, IntOrDefault(Start, 0), IntOrDefault(End, Length));
 
         public XMLNodes SelectNodes(string XPath, string PrefixMapping = "", bool FastSearchSkippingTextNodes = true)
         {
-            var found = XPathEval.Run(XPath, PrefixMapping, this, Kids(null));
+            var found = XPathEvaluator.Run(XPath, PrefixMapping, this, Children(null));
             return new NodesImpl(this, () => found, null, null);
         }
 
-        internal static int Num(object o, int d) => o == null || o is Missing ? d : Convert.ToInt32(o);
+        internal static int IntOrDefault(object value, int defaultValue) => value == null || value is Missing ? defaultValue : Convert.ToInt32(value);
         internal static COMException Gone() => new COMException("Object has been deleted.");
-        internal void Track(WRange r) => live.Add(new WeakReference(r));
+        internal void Track(RangeImpl range) => trackedRanges.Add(new WeakReference(range));
 
-        List<WRange> Live()
+        List<RangeImpl> LiveRanges()
         {
-            live.RemoveAll(w => !w.IsAlive);
-            return live.Select(w => w.Target as WRange).Where(r => r != null).ToList();
+            trackedRanges.RemoveAll(reference => !reference.IsAlive);
+            return trackedRanges.Select(reference => reference.Target as RangeImpl).Where(range => range != null).ToList();
         }
 
-        internal string Visible(int s, int e, List<int> map)
+        internal string Visible(int start, int end, List<int> map)
         {
-            var sb = new StringBuilder();
-            for (int i = s; i < e; i++)
-                if (T[i] != Mark) { sb.Append(T[i]); map?.Add(i); }
-            return sb.ToString();
+            var text = new StringBuilder();
+            for (int i = start; i < end; i++)
+                if (Characters[i] != Mark) { text.Append(Characters[i]); map?.Add(i); }
+            return text.ToString();
         }
 
         // Text inserted at a range's start lands before it, at its end after it; markers are characters.
-        internal void Insert(int p, string s, int u, int c)
+        internal void Insert(int position, string text, int underline, int underlineColor)
         {
-            int n = s.Length;
-            T.Insert(p, s);
-            U.InsertRange(p, Enumerable.Repeat(u, n));
-            C.InsertRange(p, Enumerable.Repeat(c, n));
-            foreach (var r in Live()) { if (r.S >= p) r.S += n; if (r.E > p) r.E += n; if (r.E < r.S) r.E = r.S; }
-            foreach (var x in Nodes) { if (x.M1 >= p) x.M1 += n; if (x.M2 >= p) x.M2 += n; }
+            int count = text.Length;
+            Characters.Insert(position, text);
+            Underlines.InsertRange(position, Enumerable.Repeat(underline, count));
+            UnderlineColors.InsertRange(position, Enumerable.Repeat(underlineColor, count));
+            foreach (var range in LiveRanges()) { if (range.StartOffset >= position) range.StartOffset += count; if (range.EndOffset > position) range.EndOffset += count; if (range.EndOffset < range.StartOffset) range.EndOffset = range.StartOffset; }
+            foreach (var node in Nodes) { if (node.StartMarker >= position) node.StartMarker += count; if (node.EndMarker >= position) node.EndMarker += count; }
         }
 
-        internal void Delete(int a, int b)
+        internal void Delete(int start, int end)
         {
-            int n = b - a;
-            if (n <= 0) return;
-            T.Remove(a, n);
-            U.RemoveRange(a, n);
-            C.RemoveRange(a, n);
-            Func<int, int> f = p => p <= a ? p : p <= b ? a : p - n;
-            foreach (var r in Live()) { r.S = f(r.S); r.E = f(r.E); }
-            foreach (var x in Nodes) { if (x.M1 >= b) x.M1 -= n; if (x.M2 >= b) x.M2 -= n; }
+            int count = end - start;
+            if (count <= 0) return;
+            Characters.Remove(start, count);
+            Underlines.RemoveRange(start, count);
+            UnderlineColors.RemoveRange(start, count);
+            Func<int, int> shift = position => position <= start ? position : position <= end ? start : position - count;
+            foreach (var range in LiveRanges()) { range.StartOffset = shift(range.StartOffset); range.EndOffset = shift(range.EndOffset); }
+            foreach (var node in Nodes) { if (node.StartMarker >= end) node.StartMarker -= count; if (node.EndMarker >= end) node.EndMarker -= count; }
         }
 
         // Range.Text = text: nodes wholly inside go with the old text, markers of nodes reaching outside stay
         // (the new text goes outside those nodes), and a bookmark whose whole text is replaced is deleted.
         // The document keeps a final '\r' (Word's last paragraph mark).
-        internal void SetText(WRange r, string text)
+        internal void SetText(RangeImpl range, string text)
         {
-            int s = r.S, e = r.E;
-            int f = Enumerable.Range(s, e - s).Where(i => T[i] != Mark).DefaultIfEmpty(s - 1).First();
-            int u = f >= 0 ? U[f] : 0, c = f >= 0 ? C[f] : Auto;
-            Nodes.RemoveAll(x => x.M1 >= s && x.M2 < e && x.Kill());
-            foreach (var b in Bms.Where(b => b.R.S >= s && b.R.E <= e && b.R.S < e && b.R.E > s).ToList()) b.Delete();
-            var keep = new HashSet<int>(Nodes.SelectMany(x => new[] { x.M1, x.M2 }).Where(p => p >= s && p < e));
-            int ends = Nodes.Count(x => x.M2 >= s && x.M2 < e);
-            for (int i = e; i > s;)
+            int start = range.StartOffset, end = range.EndOffset;
+            int first = Enumerable.Range(start, end - start).Where(i => Characters[i] != Mark).DefaultIfEmpty(start - 1).First();
+            int underline = first >= 0 ? Underlines[first] : 0, underlineColor = first >= 0 ? UnderlineColors[first] : Automatic;
+            Nodes.RemoveAll(node => node.StartMarker >= start && node.EndMarker < end && node.Kill());
+            foreach (var bookmark in BookmarkList.Where(bookmark => bookmark.LiveRange.StartOffset >= start && bookmark.LiveRange.EndOffset <= end && bookmark.LiveRange.StartOffset < end && bookmark.LiveRange.EndOffset > start).ToList()) bookmark.Delete();
+            var keep = new HashSet<int>(Nodes.SelectMany(node => new[] { node.StartMarker, node.EndMarker }).Where(position => position >= start && position < end));
+            int ends = Nodes.Count(node => node.EndMarker >= start && node.EndMarker < end);
+            for (int i = end; i > start;)
             {
                 int j = i;
-                while (j > s && !keep.Contains(j - 1)) j--;
+                while (j > start && !keep.Contains(j - 1)) j--;
                 Delete(j, i);
                 i = j - 1;
             }
             text = text ?? "";
-            Insert(s + ends, text, u, c);
-            r.S = s + ends;
-            r.E = r.S + text.Length;
-            if (T.Length == 0 || T[T.Length - 1] != '\r') Insert(T.Length, "\r", 0, Auto);
+            Insert(start + ends, text, underline, underlineColor);
+            range.StartOffset = start + ends;
+            range.EndOffset = range.StartOffset + text.Length;
+            if (Characters.Length == 0 || Characters[Characters.Length - 1] != '\r') Insert(Characters.Length, "\r", 0, Automatic);
         }
 
-        internal int GetFmt(List<int> f, int s, int e)
+        internal int GetFormat(List<int> values, int start, int end)
         {
-            var v = Enumerable.Range(s, e - s).Where(i => T[i] != Mark).Select(i => f[i]).Distinct().ToList();
-            return v.Count == 0 ? f[Math.Min(s, Len - 1)] : v.Count == 1 ? v[0] : Mixed;
+            var distinct = Enumerable.Range(start, end - start).Where(i => Characters[i] != Mark).Select(i => values[i]).Distinct().ToList();
+            return distinct.Count == 0 ? values[Math.Min(start, Length - 1)] : distinct.Count == 1 ? distinct[0] : Mixed;
         }
 
-        internal void SetFmt(List<int> f, int s, int e, int v)
+        internal void SetFormat(List<int> values, int start, int end, int value)
         {
-            for (int i = s; i < e; i++) f[i] = v;
+            for (int i = start; i < end; i++) values[i] = value;
         }
 
-        internal Node Wrap(WRange r, string name, string ns)
+        internal Node Wrap(RangeImpl range, string name, string namespaceUri)
         {
-            int s = r.S, e = r.E;
-            if (Nodes.Any(x => (x.M1 >= s && x.M1 < e) != (x.M2 >= s && x.M2 < e)))
+            int start = range.StartOffset, end = range.EndOffset;
+            if (Nodes.Any(node => (node.StartMarker >= start && node.StartMarker < end) != (node.EndMarker >= start && node.EndMarker < end)))
                 throw new COMException("The XML element cannot be inserted here: the range crosses another element.");
-            Insert(e, Mark.ToString(), 0, Auto);
-            Insert(s, Mark.ToString(), 0, Auto);
-            var n = new Node(this, name, ns, null) { M1 = s, M2 = e + 1 };
-            Nodes.Add(n);
-            r.S = s + 1;
-            r.E = e + 1;
-            return n;
+            Insert(end, Mark.ToString(), 0, Automatic);
+            Insert(start, Mark.ToString(), 0, Automatic);
+            var wrapper = new Node(this, name, namespaceUri, null) { StartMarker = start, EndMarker = end + 1 };
+            Nodes.Add(wrapper);
+            range.StartOffset = start + 1;
+            range.EndOffset = end + 1;
+            return wrapper;
         }
 
-        internal IList Ordered(IEnumerable<Node> n) => n.OrderBy(x => x.M1).ToList();
-        internal Node Parent(Node x) => Nodes.Where(p => p.M1 < x.M1 && p.M2 > x.M2).OrderByDescending(p => p.M1).FirstOrDefault();
-        internal List<Node> Kids(Node n) => Nodes.Where(x => Parent(x) == n).OrderBy(x => x.M1).ToList();
+        internal IList Ordered(IEnumerable<Node> nodes) => nodes.OrderBy(node => node.StartMarker).ToList();
+        internal Node Parent(Node child) => Nodes.Where(parent => parent.StartMarker < child.StartMarker && parent.EndMarker > child.EndMarker).OrderByDescending(parent => parent.StartMarker).FirstOrDefault();
+        internal List<Node> Children(Node parent) => Nodes.Where(node => Parent(node) == parent).OrderBy(node => node.StartMarker).ToList();
 
-        internal IList Paras(int s, int e)
+        internal IList ParagraphList(int start, int end)
         {
-            var l = new List<Paragraph>();
-            string t = T.ToString();
-            for (int a = 0, b; a < t.Length; a = b)
+            var paragraphs = new List<Paragraph>();
+            string text = Characters.ToString();
+            for (int paragraphStart = 0, paragraphEnd; paragraphStart < text.Length; paragraphStart = paragraphEnd)
             {
-                b = t.IndexOf('\r', a) + 1;
-                if (b == 0) b = t.Length;
-                if (s < e ? a < e && b > s : a <= s && s < b) l.Add(new Para(new WRange(this, a, b)));
+                paragraphEnd = text.IndexOf('\r', paragraphStart) + 1;
+                if (paragraphEnd == 0) paragraphEnd = text.Length;
+                if (start < end ? paragraphStart < end && paragraphEnd > start : paragraphStart <= start && start < paragraphEnd) paragraphs.Add(new ParagraphImpl(new RangeImpl(this, paragraphStart, paragraphEnd)));
             }
-            return l;
+            return paragraphs;
         }
     }
 
-    class WRange : Range
+    class RangeImpl : Range
     {
-        internal readonly WordDocument D;
-        internal int S, E;
+        internal readonly WordDocument OwnerDocument;
+        internal int StartOffset, EndOffset;
         FindImpl find;
-        TextRetrieval trm;
+        TextRetrieval textRetrievalMode;
 
-        internal WRange(WordDocument d, int s, int e)
+        internal RangeImpl(WordDocument document, int start, int end)
         {
-            D = d;
-            S = Clamp(s);
-            E = Math.Max(S, Clamp(e));
-            d.Track(this);
+            OwnerDocument = document;
+            StartOffset = Clamp(start);
+            EndOffset = Math.Max(StartOffset, Clamp(end));
+            document.Track(this);
         }
 
-        int Clamp(int p) => Math.Max(0, Math.Min(p, D.Len));
-        public int Start { get => S; set { S = Clamp(value); if (E < S) E = S; } }
-        public int End { get => E; set { E = Clamp(value); if (S > E) S = E; } }
+        int Clamp(int position) => Math.Max(0, Math.Min(position, OwnerDocument.Length));
+        public int Start { get => StartOffset; set { StartOffset = Clamp(value); if (EndOffset < StartOffset) EndOffset = StartOffset; } }
+        public int End { get => EndOffset; set { EndOffset = Clamp(value); if (StartOffset > EndOffset) StartOffset = EndOffset; } }
 
         public string Text
         {
-            get { var t = D.Visible(S, E, null); return t.Length == 0 ? null : t; }
-            set => D.SetText(this, value);
+            get { var text = OwnerDocument.Visible(StartOffset, EndOffset, null); return text.Length == 0 ? null : text; }
+            set => OwnerDocument.SetText(this, value);
         }
 
-        public Range Duplicate => new WRange(D, S, E);
-        public Document Document => D;
+        public Range Duplicate => new RangeImpl(OwnerDocument, StartOffset, EndOffset);
+        public Document Document => OwnerDocument;
         public Find Find => find ?? (find = new FindImpl(this));
         public Font Font => new FontImpl(this);
-        public Bookmarks Bookmarks => new BookmarksImpl(D, this);
-        public Comments Comments => new CommentsImpl(D, this);
-        public Paragraphs Paragraphs => new Items(() => D.Paras(S, E));
-        public XMLNodes XMLNodes => new NodesImpl(D, () => D.Ordered(D.Nodes.Where(x => S < E ? x.M1 < E && x.M2 >= S : x.M1 < S && x.M2 >= S)), this, null);
+        public Bookmarks Bookmarks => new BookmarksImpl(OwnerDocument, this);
+        public Comments Comments => new CommentsImpl(OwnerDocument, this);
+        public Paragraphs Paragraphs => new Items(() => OwnerDocument.ParagraphList(StartOffset, EndOffset));
+        public XMLNodes XMLNodes => new NodesImpl(OwnerDocument, () => OwnerDocument.Ordered(OwnerDocument.Nodes.Where(node => StartOffset < EndOffset ? node.StartMarker < EndOffset && node.EndMarker >= StartOffset : node.StartMarker < StartOffset && node.EndMarker >= StartOffset)), this, null);
         public bool ShowAll { get; set; }
-        public TextRetrievalMode TextRetrievalMode => trm ?? (trm = new TextRetrieval());
+        public TextRetrievalMode TextRetrievalMode => textRetrievalMode ?? (textRetrievalMode = new TextRetrieval());
         public void Select()
         {
-            if (D.Sel.R.S == S && D.Sel.R.E == E) return;
-            D.Sel.R.S = S;
-            D.Sel.R.E = E;
-            D.App.Selected(D.Sel);
+            if (OwnerDocument.Selection.LiveRange.StartOffset == StartOffset && OwnerDocument.Selection.LiveRange.EndOffset == EndOffset) return;
+            OwnerDocument.Selection.LiveRange.StartOffset = StartOffset;
+            OwnerDocument.Selection.LiveRange.EndOffset = EndOffset;
+            OwnerDocument.OwnerApplication.Selected(OwnerDocument.Selection);
         }
 
         // Pastes the HTML fragment on the clipboard as plain text (markup dropped); the range collapses after it.
@@ -263,28 +263,28 @@ namespace Microsoft.Office.Interop.Word
                 ?? throw new COMException("The specified data type is unavailable.");
             html = Regex.Match(html, "StartFragment-->?(.*?)(<!--EndFragment|$)", RegexOptions.Singleline).Groups[1].Value;
             Text = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", "")).Trim();
-            S = E;
+            StartOffset = EndOffset;
         }
     }
 
     class FindImpl : Find
     {
-        readonly WRange r;
+        readonly RangeImpl range;
         readonly FontImpl font = new FontImpl(null);
-        readonly ReplacementImpl rep = new ReplacementImpl();
-        int hs = -1, he = -1; // the last hit: executing again from it searches on past it, as Word does
+        readonly ReplacementImpl replacement = new ReplacementImpl();
+        int hitStart = -1, hitEnd = -1; // the last hit: executing again from it searches on past it, as Word does
 
-        internal FindImpl(WRange r) { this.r = r; }
+        internal FindImpl(RangeImpl range) { this.range = range; }
         public string Text { get; set; }
-        public Replacement Replacement => rep;
+        public Replacement Replacement => replacement;
         public Font Font => font;
         public bool Forward { get; set; } = true;
         public WdFindWrap Wrap { get; set; }
         public bool Format { get; set; }
         public bool MatchCase { get; set; }
         public bool Found { get; private set; }
-        public void ClearFormatting() => font.U = font.C = null;
-        static T Arg<T>(object o, T d) => o == null || o is Missing ? d : (T)Convert.ChangeType(o, typeof(T));
+        public void ClearFormatting() => font.UnderlineSetting = font.UnderlineColorSetting = null;
+        static T ArgumentOrDefault<T>(object value, T defaultValue) => value == null || value is Missing ? defaultValue : (T)Convert.ChangeType(value, typeof(T));
 
         // Searches the range (a collapsed range or the last hit: on to the document's end or start, by
         // direction) for the text and/or Find.Font's formatting; Format with no text finds whole runs.
@@ -293,84 +293,84 @@ namespace Microsoft.Office.Interop.Word
             ref object ReplaceWith, ref object Replace, ref object MatchKashida, ref object MatchDiacritics,
             ref object MatchAlefHamza, ref object MatchControl)
         {
-            var d = r.D;
-            string text = Arg(FindText, Text) ?? "", with = Arg(ReplaceWith, rep.Text) ?? "";
-            var cmp = Arg(MatchCase, this.MatchCase) ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            bool fwd = Arg(Forward, this.Forward), fmt = Arg(Format, this.Format) && font.Any, cont = r.S == r.E || (r.S == hs && r.E == he);
-            int mode = Arg(Replace, 0);
+            var document = range.OwnerDocument;
+            string text = ArgumentOrDefault(FindText, Text) ?? "", with = ArgumentOrDefault(ReplaceWith, replacement.Text) ?? "";
+            var comparison = ArgumentOrDefault(MatchCase, this.MatchCase) ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            bool forward = ArgumentOrDefault(Forward, this.Forward), matchFormat = ArgumentOrDefault(Format, this.Format) && font.Any, continuing = range.StartOffset == range.EndOffset || (range.StartOffset == hitStart && range.EndOffset == hitEnd);
+            int mode = ArgumentOrDefault(Replace, 0);
             var map = new List<int>();
-            string vis = d.Visible(cont && fwd ? r.E : cont ? 0 : r.S, cont && !fwd ? r.S : cont ? d.Len : r.E, map);
+            string visible = document.Visible(continuing && forward ? range.EndOffset : continuing ? 0 : range.StartOffset, continuing && !forward ? range.StartOffset : continuing ? document.Length : range.EndOffset, map);
             var hits = new List<int[]>();
             if (text.Length > 0)
             {
-                for (int i = vis.IndexOf(text, cmp); i >= 0; i = vis.IndexOf(text, i + text.Length, cmp))
-                    if (!fmt || Enumerable.Range(i, text.Length).All(k => font.Fits(d, map[k])))
+                for (int i = visible.IndexOf(text, comparison); i >= 0; i = visible.IndexOf(text, i + text.Length, comparison))
+                    if (!matchFormat || Enumerable.Range(i, text.Length).All(k => font.Fits(document, map[k])))
                         hits.Add(new[] { map[i], map[i + text.Length - 1] + 1 });
             }
-            else if (fmt)
+            else if (matchFormat)
             {
-                for (int i = 0, j; i < vis.Length; i = j + 1)
+                for (int i = 0, j; i < visible.Length; i = j + 1)
                 {
-                    for (j = i; j < vis.Length && font.Fits(d, map[j]); j++) { }
+                    for (j = i; j < visible.Length && font.Fits(document, map[j]); j++) { }
                     if (j > i) hits.Add(new[] { map[i], map[j - 1] + 1 });
                 }
             }
-            if (!fwd) hits.Reverse();
+            if (!forward) hits.Reverse();
             if (mode == (int)WdReplace.wdReplaceAll)
-                foreach (var h in hits.OrderByDescending(h => h[0])) Put(h, with);
+                foreach (var hit in hits.OrderByDescending(hit => hit[0])) Put(hit, with);
             else if (hits.Count > 0)
             {
-                var h = mode == (int)WdReplace.wdReplaceOne ? Put(hits[0], with) : hits[0];
-                r.S = hs = h[0];
-                r.E = he = h[1];
+                var hit = mode == (int)WdReplace.wdReplaceOne ? Put(hits[0], with) : hits[0];
+                range.StartOffset = hitStart = hit[0];
+                range.EndOffset = hitEnd = hit[1];
             }
             return Found = hits.Count > 0;
         }
 
-        int[] Put(int[] h, string with)
+        int[] Put(int[] hit, string with)
         {
-            var t = new WRange(r.D, h[0], h[1]);
-            if (with.Length > 0 || !rep.F.Any) t.Text = with; // empty text with replacement formatting keeps the text
-            rep.F.Apply(t);
-            return new[] { t.S, t.E };
+            var target = new RangeImpl(range.OwnerDocument, hit[0], hit[1]);
+            if (with.Length > 0 || !replacement.Formatting.Any) target.Text = with; // empty text with replacement formatting keeps the text
+            replacement.Formatting.Apply(target);
+            return new[] { target.StartOffset, target.EndOffset };
         }
     }
 
     class ReplacementImpl : Replacement
     {
-        internal readonly FontImpl F = new FontImpl(null);
+        internal readonly FontImpl Formatting = new FontImpl(null);
         public string Text { get; set; }
-        public Font Font => F;
-        public void ClearFormatting() => F.U = F.C = null;
+        public Font Font => Formatting;
+        public void ClearFormatting() => Formatting.UnderlineSetting = Formatting.UnderlineColorSetting = null;
     }
 
     // A range's live font, or (range null) a detached one: a duplicate, or Find/Replacement formatting.
     class FontImpl : Font
     {
-        readonly WRange r;
-        internal int? U, C;
-        internal FontImpl(WRange r) { this.r = r; }
-        internal bool Any => U != null || C != null;
+        readonly RangeImpl range;
+        internal int? UnderlineSetting, UnderlineColorSetting;
+        internal FontImpl(RangeImpl range) { this.range = range; }
+        internal bool Any => UnderlineSetting != null || UnderlineColorSetting != null;
 
         public WdUnderline Underline
         {
-            get => (WdUnderline)(r != null ? r.D.GetFmt(r.D.U, r.S, r.E) : U ?? WordDocument.Mixed);
-            set { if (r != null) r.D.SetFmt(r.D.U, r.S, r.E, (int)value); else U = (int)value; }
+            get => (WdUnderline)(range != null ? range.OwnerDocument.GetFormat(range.OwnerDocument.Underlines, range.StartOffset, range.EndOffset) : UnderlineSetting ?? WordDocument.Mixed);
+            set { if (range != null) range.OwnerDocument.SetFormat(range.OwnerDocument.Underlines, range.StartOffset, range.EndOffset, (int)value); else UnderlineSetting = (int)value; }
         }
 
         public WdColor UnderlineColor
         {
-            get => (WdColor)(r != null ? r.D.GetFmt(r.D.C, r.S, r.E) : C ?? WordDocument.Mixed);
-            set { if (r != null) r.D.SetFmt(r.D.C, r.S, r.E, (int)value); else C = (int)value; }
+            get => (WdColor)(range != null ? range.OwnerDocument.GetFormat(range.OwnerDocument.UnderlineColors, range.StartOffset, range.EndOffset) : UnderlineColorSetting ?? WordDocument.Mixed);
+            set { if (range != null) range.OwnerDocument.SetFormat(range.OwnerDocument.UnderlineColors, range.StartOffset, range.EndOffset, (int)value); else UnderlineColorSetting = (int)value; }
         }
 
-        public Font Duplicate => r == null ? new FontImpl(null) { U = U, C = C } : new FontImpl(null) { U = (int)Underline, C = (int)UnderlineColor };
-        internal bool Fits(WordDocument d, int i) => (U == null || d.U[i] == U) && (C == null || d.C[i] == C);
+        public Font Duplicate => range == null ? new FontImpl(null) { UnderlineSetting = UnderlineSetting, UnderlineColorSetting = UnderlineColorSetting } : new FontImpl(null) { UnderlineSetting = (int)Underline, UnderlineColorSetting = (int)UnderlineColor };
+        internal bool Fits(WordDocument document, int position) => (UnderlineSetting == null || document.Underlines[position] == UnderlineSetting) && (UnderlineColorSetting == null || document.UnderlineColors[position] == UnderlineColorSetting);
 
-        internal void Apply(Range t)
+        internal void Apply(Range target)
         {
-            if (U != null) t.Font.Underline = (WdUnderline)U;
-            if (C != null) t.Font.UnderlineColor = (WdColor)C;
+            if (UnderlineSetting != null) target.Font.Underline = (WdUnderline)UnderlineSetting;
+            if (UnderlineColorSetting != null) target.Font.UnderlineColor = (WdColor)UnderlineColorSetting;
         }
     }
 
@@ -382,225 +382,223 @@ namespace Microsoft.Office.Interop.Word
 
     class Items : CommandBars, Paragraphs, Windows
     {
-        protected readonly Func<IList> Src;
-        internal Items(Func<IList> src) { Src = src; }
-        public int Count => Src().Count;
-        public IEnumerator GetEnumerator() => Src().GetEnumerator();
+        protected readonly Func<IList> Source;
+        internal Items(Func<IList> source) { Source = source; }
+        public int Count => Source().Count;
+        public IEnumerator GetEnumerator() => Source().GetEnumerator();
     }
 
-    class Para : Paragraph
+    class ParagraphImpl : Paragraph
     {
-        readonly WRange r;
-        internal Para(WRange r) { this.r = r; }
-        public Range Range => r.Duplicate;
+        readonly RangeImpl range;
+        internal ParagraphImpl(RangeImpl range) { this.range = range; }
+        public Range Range => range.Duplicate;
     }
 
     class BookmarkImpl : Bookmark
     {
-        readonly WordDocument d;
+        readonly WordDocument document;
         readonly string name;
-        internal readonly WRange R;
+        internal readonly RangeImpl LiveRange;
         bool dead;
 
-        internal BookmarkImpl(WordDocument d, string name, WRange r) { this.d = d; this.name = name; R = r; }
-        BookmarkImpl Ok => dead ? throw WordDocument.Gone() : this;
+        internal BookmarkImpl(WordDocument document, string name, RangeImpl range) { this.document = document; this.name = name; LiveRange = range; }
+        BookmarkImpl Alive => dead ? throw WordDocument.Gone() : this;
         internal bool Hidden => name.StartsWith("_");
-        public string Name => Ok.name;
-        public int Start => Ok.R.S;
-        public int End => Ok.R.E;
-        public Range Range => Ok.R.Duplicate;
-        public void Delete() { d.Bms.Remove(Ok); dead = true; }
+        public string Name => Alive.name;
+        public int Start => Alive.LiveRange.StartOffset;
+        public int End => Alive.LiveRange.EndOffset;
+        public Range Range => Alive.LiveRange.Duplicate;
+        public void Delete() { document.BookmarkList.Remove(Alive); dead = true; }
     }
 
     // Bookmarks in position order; a range's holds those overlapping or touching it. Names starting
     // with "_" are hidden and listed only while ShowHidden (kept per document) is on.
     class BookmarksImpl : Items, Bookmarks
     {
-        readonly WordDocument d;
+        readonly WordDocument document;
 
-        internal BookmarksImpl(WordDocument d, WRange r) : base(() => d.Bms
-            .Where(b => (d.ShowHidden || !b.Hidden) && (r == null || b.R.S <= r.E && b.R.E >= r.S))
-            .OrderBy(b => b.R.S).ThenBy(b => b.R.E).ToList()) { this.d = d; }
+        internal BookmarksImpl(WordDocument document, RangeImpl range) : base(() => document.BookmarkList
+            .Where(bookmark => (document.ShowHidden || !bookmark.Hidden) && (range == null || bookmark.LiveRange.StartOffset <= range.EndOffset && bookmark.LiveRange.EndOffset >= range.StartOffset))
+            .OrderBy(bookmark => bookmark.LiveRange.StartOffset).ThenBy(bookmark => bookmark.LiveRange.EndOffset).ToList()) { this.document = document; }
 
-        public bool ShowHidden { get => d.ShowHidden; set => d.ShowHidden = value; }
+        public bool ShowHidden { get => document.ShowHidden; set => document.ShowHidden = value; }
 
         public Bookmark Add(string Name, ref object Range)
         {
-            var r = (WRange)Range;
+            var range = (RangeImpl)Range;
             if (string.IsNullOrEmpty(Name) || Name.Length > 40) throw new COMException("Bad bookmark name.");
-            var b = d.Bms.FirstOrDefault(x => x.Name == Name);
-            if (b == null) d.Bms.Add(b = new BookmarkImpl(d, Name, new WRange(d, r.S, r.E)));
-            else { b.R.S = r.S; b.R.E = r.E; }
-            return b;
+            var bookmark = document.BookmarkList.FirstOrDefault(existing => existing.Name == Name);
+            if (bookmark == null) document.BookmarkList.Add(bookmark = new BookmarkImpl(document, Name, new RangeImpl(document, range.StartOffset, range.EndOffset)));
+            else { bookmark.LiveRange.StartOffset = range.StartOffset; bookmark.LiveRange.EndOffset = range.EndOffset; }
+            return bookmark;
         }
     }
 
     class CommentImpl : Comment
     {
-        internal readonly WRange R;
-        internal CommentImpl(WRange r, object text)
+        internal readonly RangeImpl LiveRange;
+        internal CommentImpl(RangeImpl range, object text)
         {
-            R = r;
+            LiveRange = range;
             // The comment's own text lives in a document of its own, as Word keeps it in the comments story.
-            Range = new WordDocument(r.D.App, "Comment").Content;
+            Range = new WordDocument(range.OwnerDocument.OwnerApplication, "Comment").Content;
             Range.Text = text as string;
         }
-        public Range Scope => R.Duplicate;
+        public Range Scope => LiveRange.Duplicate;
         public Range Range { get; }
     }
 
     class CommentsImpl : Items, Comments
     {
-        readonly WordDocument d;
+        readonly WordDocument document;
 
-        internal CommentsImpl(WordDocument d, WRange r)
-            : base(() => d.Cmts.Where(c => c.R.S <= r.E && c.R.E >= r.S).OrderBy(c => c.R.S).ToList()) { this.d = d; }
+        internal CommentsImpl(WordDocument document, RangeImpl range)
+            : base(() => document.CommentList.Where(comment => comment.LiveRange.StartOffset <= range.EndOffset && comment.LiveRange.EndOffset >= range.StartOffset).OrderBy(comment => comment.LiveRange.StartOffset).ToList()) { this.document = document; }
 
         public Comment Add(Range Range, ref object Text)
         {
-            var c = new CommentImpl((WRange)Range.Duplicate, Text);
-            d.Cmts.Add(c);
-            return c;
+            var comment = new CommentImpl((RangeImpl)Range.Duplicate, Text);
+            document.CommentList.Add(comment);
+            return comment;
         }
     }
 
     class Node : XMLNode
     {
-        readonly WordDocument d;
+        readonly WordDocument document;
         internal readonly Node Owner; // set for an attribute
-        internal readonly string Ns;
-        internal readonly List<Node> Attrs = new List<Node>();
-        internal int M1, M2; // positions of the start and end marker characters
+        internal readonly string NamespaceUri;
+        internal readonly List<Node> AttributeList = new List<Node>();
+        internal int StartMarker, EndMarker; // positions of the start and end marker characters
         bool dead;
 
-        internal Node(WordDocument d, string name, string ns, Node owner) { this.d = d; BaseName = name; Ns = ns ?? ""; Owner = owner; }
-        Node Ok => dead ? throw WordDocument.Gone() : this;
+        internal Node(WordDocument document, string name, string namespaceUri, Node owner) { this.document = document; BaseName = name; NamespaceUri = namespaceUri ?? ""; Owner = owner; }
+        Node Alive => dead ? throw WordDocument.Gone() : this;
         internal bool Kill() => dead = true;
         public string BaseName { get; }
         public string NodeValue { get; set; }
         public string Text { get => Range.Text; set => Range.Text = value; }
-        public Range Range => Owner?.Range ?? new WRange(d, Ok.M1 + 1, M2);
-        public XMLNodes Attributes => new NodesImpl(d, () => Attrs, null, this);
+        public Range Range => Owner?.Range ?? new RangeImpl(document, Alive.StartMarker + 1, EndMarker);
+        public XMLNodes Attributes => new NodesImpl(document, () => AttributeList, null, this);
         public XMLNode NextSibling => Sibling(1);
         public XMLNode PreviousSibling => Sibling(-1);
-        public Document OwnerDocument => d;
+        public Document OwnerDocument => document;
 
-        XMLNode Sibling(int k)
+        XMLNode Sibling(int step)
         {
-            var l = d.Kids(d.Parent(Ok));
-            int i = l.IndexOf(this) + k;
-            return i >= 0 && i < l.Count ? l[i] : null;
+            var siblings = document.Children(document.Parent(Alive));
+            int index = siblings.IndexOf(this) + step;
+            return index >= 0 && index < siblings.Count ? siblings[index] : null;
         }
 
         // The node is the root's only child here, so "/x:Name/@a" reads this node's attribute.
         public XMLNode SelectSingleNode(string XPath, string PrefixMapping = "", bool FastSearchSkippingTextNodes = true) =>
-            XPathEval.Run(XPath, PrefixMapping, d, new List<Node> { Ok }).FirstOrDefault();
+            XPathEvaluator.Run(XPath, PrefixMapping, document, new List<Node> { Alive }).FirstOrDefault();
 
         // Removes the markup and keeps the text.
         public void Delete()
         {
-            if (Owner != null) { Owner.Attrs.Remove(this); return; }
-            d.Nodes.Remove(Ok);
+            if (Owner != null) { Owner.AttributeList.Remove(this); return; }
+            document.Nodes.Remove(Alive);
             dead = true;
-            d.Delete(M2, M2 + 1);
-            d.Delete(M1, M1 + 1);
+            document.Delete(EndMarker, EndMarker + 1);
+            document.Delete(StartMarker, StartMarker + 1);
         }
     }
 
     class NodesImpl : Items, XMLNodes
     {
-        readonly WordDocument d;
-        readonly WRange r;
+        readonly WordDocument document;
+        readonly RangeImpl range;
         readonly Node owner;
 
-        internal NodesImpl(WordDocument d, Func<IList> src, WRange r, Node owner) : base(src) { this.d = d; this.r = r; this.owner = owner; }
-        public XMLNode this[int Index] => (XMLNode)Src()[Index - 1];
+        internal NodesImpl(WordDocument document, Func<IList> source, RangeImpl range, Node owner) : base(source) { this.document = document; this.range = range; this.owner = owner; }
+        public XMLNode this[int Index] => (XMLNode)Source()[Index - 1];
 
         // Attributes.Add makes an attribute; otherwise the node wraps Range (or this collection's range).
         public XMLNode Add(string Name, string Namespace, ref object Range)
         {
-            if (owner == null) return d.Wrap(Range as WRange ?? r ?? throw new COMException("No range to wrap."), Name, Namespace);
-            var a = new Node(d, Name, Namespace, owner);
-            owner.Attrs.Add(a);
-            return a;
+            if (owner == null) return document.Wrap(Range as RangeImpl ?? range ?? throw new COMException("No range to wrap."), Name, Namespace);
+            var attribute = new Node(document, Name, Namespace, owner);
+            owner.AttributeList.Add(attribute);
+            return attribute;
         }
     }
 
-    // The XPath shapes the add-in writes: steps "/" and "//" over prefixed element names and "@attr",
+    // The XPath shapes the add-in writes: "/" steps over prefixed element names and "@attr",
     // "( | )" unions, and predicates [@a] and [@a='v'].
-    static class XPathEval
+    static class XPathEvaluator
     {
-        static readonly Regex Tok = new Regex(@"\(|\)|\||//|/|\[[^\]]*\]|@?[\w:.*-]+");
-        static readonly Regex Pred = new Regex(@"^\[\s*@([\w.-]+)\s*(?:=\s*(['""])(.*)\2\s*)?\]$");
+        static readonly Regex TokenPattern = new Regex(@"\(|\)|\||/|\[[^\]]*\]|@?[\w:.-]+");
+        static readonly Regex PredicatePattern = new Regex(@"^\[\s*@([\w.-]+)\s*(?:=\s*(['""])(.*)\2\s*)?\]$");
 
-        internal static List<Node> Run(string xpath, string prefixes, WordDocument d, List<Node> top)
+        internal static List<Node> Run(string xpath, string prefixes, WordDocument document, List<Node> top)
         {
-            var ns = Regex.Matches(prefixes ?? "", @"xmlns:(\w+)\s*=\s*[""']([^""']*)[""']").Cast<Match>()
-                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
-            var t = Tok.Matches(xpath).Cast<Match>().Select(m => m.Value).ToList();
-            if (Regex.Replace(string.Concat(t), @"\s", "") != Regex.Replace(xpath, @"\s", "")) throw new COMException("Unsupported XPath: " + xpath);
-            t.Insert(0, "(");
-            t.Add(")");
-            int i = 0;
-            return Eval(t.ToArray(), ref i, d, top, ns);
+            var namespaces = Regex.Matches(prefixes ?? "", @"xmlns:(\w+)\s*=\s*[""']([^""']*)[""']").Cast<Match>()
+                .ToDictionary(match => match.Groups[1].Value, match => match.Groups[2].Value);
+            var tokens = TokenPattern.Matches(xpath).Cast<Match>().Select(match => match.Value).ToList();
+            if (Regex.Replace(string.Concat(tokens), @"\s", "") != Regex.Replace(xpath, @"\s", "")) throw new COMException("Unsupported XPath: " + xpath);
+            tokens.Insert(0, "(");
+            tokens.Add(")");
+            int position = 0;
+            return Evaluate(tokens.ToArray(), ref position, document, top, namespaces);
         }
 
-        static List<Node> Eval(string[] t, ref int i, WordDocument d, List<Node> top, Dictionary<string, string> ns)
+        static List<Node> Evaluate(string[] tokens, ref int position, WordDocument document, List<Node> top, Dictionary<string, string> namespaces)
         {
-            List<Node> cur = null; // null: the root, whose children are `top`
-            while (i < t.Length && t[i] != ")" && t[i] != "|")
+            List<Node> current = null; // null: the root, whose children are `top`
+            while (position < tokens.Length && tokens[position] != ")" && tokens[position] != "|")
             {
-                string k = t[i++];
-                if (k == "(")
+                string token = tokens[position++];
+                if (token == "(")
                 {
-                    cur = new List<Node>();
-                    do cur.AddRange(Eval(t, ref i, d, top, ns)); while (t[i++] == "|");
-                    cur = cur.Distinct().OrderBy(n => (n.Owner ?? n).M1).ToList();
+                    current = new List<Node>();
+                    do current.AddRange(Evaluate(tokens, ref position, document, top, namespaces)); while (tokens[position++] == "|");
+                    current = current.Distinct().OrderBy(node => (node.Owner ?? node).StartMarker).ToList();
                 }
-                else if (k[0] == '[' && cur != null && Pred.IsMatch(k))
+                else if (token[0] == '[' && current != null && PredicatePattern.IsMatch(token))
                 {
-                    var m = Pred.Match(k);
-                    cur = cur.Where(n => n.Attrs.Any(a => a.BaseName == m.Groups[1].Value && (!m.Groups[2].Success || a.NodeValue == m.Groups[3].Value))).ToList();
+                    var match = PredicatePattern.Match(token);
+                    current = current.Where(node => node.AttributeList.Any(attribute => attribute.BaseName == match.Groups[1].Value && (!match.Groups[2].Success || attribute.NodeValue == match.Groups[3].Value))).ToList();
                 }
-                else if ((k == "/" || k == "//") && i < t.Length)
+                else if (token == "/" && position < tokens.Length)
                 {
-                    string test = t[i++];
-                    cur = (cur ?? new List<Node> { null }).SelectMany(n => test[0] == '@'
-                            ? n?.Attrs.Where(a => a.BaseName == test.Substring(1)) ?? Enumerable.Empty<Node>()
-                            : (k == "/" ? Kids(n, d, top) : Desc(n, d, top)).Where(x => Is(x, test, ns))).ToList();
+                    string test = tokens[position++];
+                    current = (current ?? new List<Node> { null }).SelectMany(node => test[0] == '@'
+                            ? node?.AttributeList.Where(attribute => attribute.BaseName == test.Substring(1)) ?? Enumerable.Empty<Node>()
+                            : Children(node, document, top).Where(child => NameMatches(child, test, namespaces))).ToList();
                 }
-                else throw new COMException("Unsupported XPath step: " + k);
+                else throw new COMException("Unsupported XPath step: " + token);
             }
-            return cur ?? new List<Node>();
+            return current ?? new List<Node>();
         }
 
-        static List<Node> Kids(Node n, WordDocument d, List<Node> top) => n == null ? top : d.Kids(n);
-        static IEnumerable<Node> Desc(Node n, WordDocument d, List<Node> top) => Kids(n, d, top).SelectMany(x => new[] { x }.Concat(Desc(x, d, top)));
+        static List<Node> Children(Node parent, WordDocument document, List<Node> top) => parent == null ? top : document.Children(parent);
 
-        static bool Is(Node n, string test, Dictionary<string, string> ns)
+        static bool NameMatches(Node node, string test, Dictionary<string, string> namespaces)
         {
-            if (test == "*") return true;
-            int c = test.IndexOf(':');
-            string uri = c < 0 ? "" : ns.TryGetValue(test.Substring(0, c), out var u) ? u
-                : throw new COMException("Reference to undeclared namespace prefix: " + test.Substring(0, c));
-            return n.BaseName == test.Substring(c + 1) && n.Ns == uri;
+            int colon = test.IndexOf(':');
+            string uri = colon < 0 ? "" : namespaces.TryGetValue(test.Substring(0, colon), out var declared) ? declared
+                : throw new COMException("Reference to undeclared namespace prefix: " + test.Substring(0, colon));
+            return node.BaseName == test.Substring(colon + 1) && node.NamespaceUri == uri;
         }
     }
 
     class SelectionImpl : Selection
     {
-        internal readonly WRange R;
-        internal SelectionImpl(WRange r) { R = r; }
-        public int Start => R.S;
-        public int End => R.E;
-        public Range Range => R.Duplicate;
-        public Bookmarks Bookmarks => R.Bookmarks;
-        public Document Document => R.D;
+        internal readonly RangeImpl LiveRange;
+        internal SelectionImpl(RangeImpl range) { LiveRange = range; }
+        public int Start => LiveRange.StartOffset;
+        public int End => LiveRange.EndOffset;
+        public Range Range => LiveRange.Duplicate;
+        public Bookmarks Bookmarks => LiveRange.Bookmarks;
+        public Document Document => LiveRange.OwnerDocument;
     }
 
     class WindowImpl : Window
     {
-        internal WindowImpl(Selection s) { Selection = s; }
+        internal WindowImpl(Selection selection) { Selection = selection; }
         public Selection Selection { get; }
         public View View { get; } = new ViewImpl();
         public void SetFocus() { }
