@@ -54,6 +54,8 @@ namespace PrivoLix.StyleGuard.Globals
             DocProcessingTimer.Tick += DocProcessingTimer_Tick;
             application.WindowSelectionChange += Application_WindowSelectionChange;
             application.DocumentBeforeClose += Application_DocumentBeforeClose;
+            application.NewDocument += Application_DocumentOpen;
+            application.DocumentOpen += Application_DocumentOpen;
             StartDocProcessingTimer();
         }
 
@@ -63,6 +65,8 @@ namespace PrivoLix.StyleGuard.Globals
             DocProcessingTimer.Tick -= DocProcessingTimer_Tick;
             Application.WindowSelectionChange -= Application_WindowSelectionChange;
             Application.DocumentBeforeClose -= Application_DocumentBeforeClose;
+            Application.NewDocument -= Application_DocumentOpen;
+            Application.DocumentOpen -= Application_DocumentOpen;
             foreach (var doc in CustomTaskPanes.Keys.ToList())
             {
                 RemoveTaskPane(doc);
@@ -120,9 +124,11 @@ namespace PrivoLix.StyleGuard.Globals
 
                 var startTicks = DateTime.Now.Ticks;
                 var oldErrorCount = control.ProcessDocument.GetErrorCount();
+                // Nothing counts as scanned until the scan completes (SetActiveDocFullyProcessed): a scan that
+                // stops early, while another document is active, is taken up again on the next tick.
+                UpdateLastDocumentText(doc, string.Empty);
                 control.ProcessWholeDocument(0, doc.Content.End, text, isNew, UndoItems[doc], doc.Revisions.Count > 0);
                 control.RescanRequestedByUser = control.RescanNeeded = false;
-                UpdateLastDocumentText(doc, null);
                 control.UpdateProgressStatus(global::PrivoLix.StyleGuard.UI.StyleGuardUserControlBase.ProgressBarStatus.Completed);
                 control.UpdateTaskPaneDisplay(startTicks, oldErrorCount);
             }
@@ -135,6 +141,13 @@ namespace PrivoLix.StyleGuard.Globals
             {
                 ((StyleGuard)pane.Control).ShowMatchNearSelection(sel, -1);
             }
+        }
+
+        // A document created or opened after the start gets its pane as those open at the start did.
+        private static void Application_DocumentOpen(Document doc)
+        {
+            AddTaskPane(doc);
+            StartDocProcessingTimer();
         }
 
         private static void Application_DocumentBeforeClose(Document doc, ref bool cancel)
@@ -162,8 +175,12 @@ namespace PrivoLix.StyleGuard.Globals
             LastDocumentText[doc] = text ?? doc.Content.Text;
         }
 
+        /// <summary>
+        /// Called when a scan of the document completes: its text is recorded as scanned.
+        /// </summary>
         public static void SetActiveDocFullyProcessed(Document doc)
         {
+            UpdateLastDocumentText(doc, null);
             if (IsActiveDoc(doc)) _activeDocSize = doc.Content.End;
         }
 

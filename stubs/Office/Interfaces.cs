@@ -17,6 +17,8 @@ namespace Microsoft.Office.Interop.Word
 
     public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
     public delegate void ApplicationEvents4_DocumentBeforeCloseEventHandler(Document Doc, ref bool Cancel);
+    public delegate void ApplicationEvents4_NewDocumentEventHandler(Document Doc);
+    public delegate void ApplicationEvents4_DocumentOpenEventHandler(Document Doc);
 
     [ComImport, Guid("5C0B3F2E-0001-4000-8000-000000000001"), CoClass(typeof(ApplicationClass))]
     public interface Application
@@ -29,6 +31,8 @@ namespace Microsoft.Office.Interop.Word
         Selection Selection { get; }
         event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
         event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
+        event ApplicationEvents4_NewDocumentEventHandler NewDocument;
+        event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
     }
 
     [ComImport, Guid("5C0B3F2E-0001-4000-8000-000000000015")]

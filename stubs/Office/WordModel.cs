@@ -16,8 +16,9 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Word
 {
     // `new Application()` makes one; Documents.Add() opens an empty document ("\r") that becomes the active
-    // one, and Content.Text = "..." fills it. Range.Select() raises WindowSelectionChange when the
-    // selection moves; Document.Close() raises DocumentBeforeClose.
+    // one and raises NewDocument, and Content.Text = "..." fills it (nothing opens a file, so DocumentOpen is
+    // never raised). Range.Select() raises WindowSelectionChange when the selection moves; Document.Close()
+    // raises DocumentBeforeClose.
     public class ApplicationClass : Application
     {
         internal readonly List<WordDocument> OpenDocuments = new List<WordDocument>();
@@ -32,10 +33,13 @@ namespace Microsoft.Office.Interop.Word
         public Selection Selection => Active.Selection;
         public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
         public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
+        public event ApplicationEvents4_NewDocumentEventHandler NewDocument;
+        public event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen { add { } remove { } }
 
         internal Document Open()
         {
             OpenDocuments.Add(active = new WordDocument(this, "Document" + ++opened));
+            NewDocument?.Invoke(active);
             return active;
         }
 

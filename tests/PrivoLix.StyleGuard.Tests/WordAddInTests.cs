@@ -22,10 +22,11 @@ namespace PrivoLix.StyleGuard.Tests
         private const string Text = "The colour of the sky is grey.\rIt was grey and the colour faded.\r";
         private const string GrayRule = "6f1c2a53-0000-4000-8000-000000000021";
         private string _dir;
+        private Microsoft.Office.Interop.Word.Application _word;
         private Document _doc;
         private WordAddIn _pane;
 
-        private void Start(Action beforeStart = null)
+        private void Start(Action beforeStart = null, string activeText = null)
         {
             _dir = TestFiles.UseNewFolder();
             Settings.CurrentAppType = ApplicationType.Word;
@@ -34,10 +35,11 @@ namespace PrivoLix.StyleGuard.Tests
             UserSettings.ShowIssues = true;
             if (beforeStart != null) beforeStart();
             else TestFiles.LoadMini(_dir);
-            var word = new Microsoft.Office.Interop.Word.Application();
-            _doc = word.Documents.Add();
+            _word = new Microsoft.Office.Interop.Word.Application();
+            _doc = _word.Documents.Add();
             _doc.Content.Text = Text;
-            ThisAddIn.Startup(word);
+            if (activeText != null) _word.Documents.Add().Content.Text = activeText;
+            ThisAddIn.Startup(_word);
             _pane = (WordAddIn)ThisAddIn.CustomTaskPanes[_doc].Control;
         }
 
@@ -257,6 +259,19 @@ namespace PrivoLix.StyleGuard.Tests
             _doc.Range(_doc.Content.End - 2, _doc.Content.End - 2).Select();
             Assert.Equal("colour", MatchedText());
             Assert.Equal("Match: 5/5", Matches);
+        }
+
+        [Fact]
+        public void EveryDocumentIsFullyTaggedAndALaterOneGetsItsPane()
+        {
+            // The first document is not the active one: its scan stops early while the active one is unscanned.
+            Start(activeText: "A grey day.\r");
+            var active = _word.ActiveDocument;
+            Pump(() => _doc.XMLNodes.Count == 4 && active.XMLNodes.Count == 1);
+
+            var later = _word.Documents.Add();
+            later.Content.Text = "Grey and grey.\r";
+            Pump(() => ThisAddIn.CustomTaskPanes.ContainsKey(later) && later.XMLNodes.Count == 2);
         }
 
         [Fact]
