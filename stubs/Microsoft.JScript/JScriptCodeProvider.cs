@@ -1,3 +1,5 @@
+// Stand-in for Microsoft.JScript's JScriptCodeProvider, which Mono lacks: it translates the JScript.NET class
+// the Core compiles to JavaScript and hands it on to the Jint package.
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

@@ -12,17 +12,13 @@ namespace Microsoft.Office.Tools
         public CustomTaskPane(UserControl control, string title, object window)
         {
             Control = control;
-            Window = window;
             _window = new Form { Text = title, Width = 320, Height = 640 };
             control.Dock = DockStyle.Fill;
             _window.Controls.Add(control);
         }
 
         public UserControl Control { get; private set; }
-        public object Window { get; private set; }
-        public string Title { get { return _window.Text; } }
         public bool Visible { get { return _window.Visible; } set { _window.Visible = value; } }
-        public int Width { get { return _window.Width; } set { _window.Width = value; } }
 
         public void Dispose()
         {

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Windows.Forms;
 using PrivoLix.StyleGuard.Browser;
@@ -131,6 +133,35 @@ namespace PrivoLix.StyleGuard.Tests
 
         static void Click(Control control) { typeof(Control).GetMethod("OnClick", Private).Invoke(control, new object[] { EventArgs.Empty }); }
 
+        /// <summary>
+        /// Mono's WebBrowser has no engine, so the HTML a page writes is dropped: this takes the engine's place inside
+        /// one WebBrowser, answering every call with nothing, and keeps the HTML last written.
+        /// </summary>
+        class PageRecorder : RealProxy
+        {
+            public string Html;
+            readonly PageRecorder root;
+
+            PageRecorder(Type type, PageRecorder root) : base(type) { this.root = root ?? this; }
+
+            public static PageRecorder Attach(WebBrowser browser)
+            {
+                var host = typeof(WebBrowserBase).GetField("webHost", Private);
+                var recorder = new PageRecorder(host.FieldType, null);
+                host.SetValue(browser, recorder.GetTransparentProxy());
+                return recorder;
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                var type = ((MethodInfo)call.MethodBase).ReturnType;
+                if (call.MethodName == "set_OuterHTML") root.Html = (string)call.Args[0];
+                var result = type.IsInterface ? new PageRecorder(type, root).GetTransparentProxy() : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
         static Dictionary<string, string> Listed(Control form, string list)
         {
             return Find<ListView>(form, list).Items.Cast<ListViewItem>().ToDictionary(i => i.Text, i => i.Group.Header);
@@ -180,7 +211,9 @@ namespace PrivoLix.StyleGuard.Tests
                 Assert.Equal("3D", selected());
                 Find<TextBox>(form, "searchBox").Text = "gr";
                 Assert.Equal("gray", selected());
+                var page = PageRecorder.Attach(Find<WebBrowser>(form, "detailBrowser"));
                 form.ShowStyleBySourceID("", "", "src-colour");
+                Assert.Contains(">colour</h1><br />Use {color}</div>", page.Html);
             });
             Assert.Empty(dialogs);
         }

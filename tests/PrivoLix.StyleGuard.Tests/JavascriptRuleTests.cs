@@ -21,11 +21,11 @@ namespace PrivoLix.StyleGuard.Tests
         public void ThrowingRuleIsLoggedAndYieldsNoMatch()
         {
             string logged = null;
-            StyleGuardTrace.RegisterTraceWindow((type, title, details) => logged = title + details);
+            StyleGuardTrace.RegisterTraceWindow((type, title, details) => logged = title);
             try
             {
                 Assert.Equal("", Evaluator.Match("throw new Error('broken rule')", "some text"));
-                Assert.Contains("broken rule", logged);
+                Assert.Equal("Failed in ExecuteMatch throw new Error('broken rule')for document [some text]\n", logged);
                 Assert.Equal("0,4", Evaluator.Match("AddMatch(0, 4)", "some text"));
             }
             finally
