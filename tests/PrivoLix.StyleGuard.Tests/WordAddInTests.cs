@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -69,6 +70,15 @@ namespace PrivoLix.StyleGuard.Tests
             return Matches == "Matches: " + matches || Matches.EndsWith("/" + matches);
         }
 
+        // A control's bounds in the pane's coordinates.
+        private Rectangle InPane(string name)
+        {
+            var control = _pane.Controls.Find(name, true).Single();
+            var bounds = control.Bounds;
+            for (var parent = control.Parent; parent != _pane; parent = parent.Parent) bounds.Offset(parent.Location);
+            return bounds;
+        }
+
         private string Preferences
         {
             get { return File.ReadAllText(_dir + "Preferences.xml"); }
@@ -92,11 +102,18 @@ namespace PrivoLix.StyleGuard.Tests
             Start();
             Assert.Contains("<title>Welcome</title>", _pane.PanelText);
             Assert.Contains("Version " + ThisAddIn.StyleGuardAppVersion, _pane.PanelText);
+            var page = InPane("MainBrowser");
+            var strip = InPane("StatusBarStrip");
+            Assert.True(page.Height > 0 && strip.Height > 0, page + " " + strip);
+            Assert.False(page.IntersectsWith(strip), page + " " + strip);
+            Assert.True(_pane.ClientRectangle.Contains(page) && _pane.ClientRectangle.Contains(strip), page + " " + strip);
 
             Pump(() => Matches == "Match: 4/4");
             Assert.Equal(4, _doc.XMLNodes.Count);
             Assert.Contains("Proposed Change:", _pane.PanelText);
             Assert.Contains("Replace</b> <i>colour</i> with <i>color</i>", _pane.PanelText);
+            _pane.ShowHelp();
+            Assert.Matches("id=\"help\" style=\"height:[1-9][0-9]*px", _pane.PanelText);
         }
 
         [Fact]
