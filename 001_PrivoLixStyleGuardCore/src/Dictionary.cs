@@ -25,7 +25,7 @@ namespace PrivoLix.StyleGuard.Core
         // Returns number of styles enabled.
         public static int EnabledStylesCount()
         {
-            return _totalStylesCount;
+            return _totalStylesCount >= 0 ? _totalStylesCount : 0;
         }
         // Returns number of rules enabled.
         public static int EnabledRulesCount()
@@ -109,8 +109,10 @@ namespace PrivoLix.StyleGuard.Core
                     StyleDocumentRules.InsertRange(0, docList);
                 }
             }
-            catch
-            { }
+            catch (Exception e)
+            {
+                StyleGuardTrace.Log(StyleGuardTraceType.Error, "In BuildSearchDictionary: ", e);
+            }
         }
         private static void AddStyleRule(StyleRule rule, List<StyleRule> ruleList)
         {
@@ -122,9 +124,11 @@ namespace PrivoLix.StyleGuard.Core
                 try
                 {
                     if (!string.IsNullOrEmpty(rule.MatchExpression)) //To Avoid error while adding in dictionary
+                    {
                         TstDictSection.Add(rule.MatchExpression, rule, rule.IgnoreCase);
+                        _totalRulesCount++;
+                    }
                     rule.Next = null;
-                    _totalRulesCount++;
                 }
                 catch (InvalidOperationException)
                 {
@@ -145,7 +149,6 @@ namespace PrivoLix.StyleGuard.Core
                 if (rule.ParentStyle.Category == StyleCategory.Ignore_Terms)
                 {
                     RemoveStyleEntry(rule);
-                    _totalRulesCount--;
                     return;
                 }
                 else

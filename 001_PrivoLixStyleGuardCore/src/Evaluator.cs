@@ -49,7 +49,7 @@ namespace PrivoLix.StyleGuard.Core
                 {
                   if (Fixes != '')
                       Fixes += ',';
-                   Fixes += index + ',' + newtext;
+                   Fixes += index + ',' + encodeURIComponent(newtext);
                 }
 
                 public function Adjust(expr: String, wordDoc : String) : String
@@ -149,7 +149,7 @@ namespace PrivoLix.StyleGuard.Core
                 string[] splits = res.Split(",".ToCharArray());
                 for (int i = 0; i < splits.Length; i += 2)
                 {
-                    matches.Add(int.Parse(splits[i]), splits[i + 1]);
+                    matches.Add(int.Parse(splits[i]), Uri.UnescapeDataString(splits[i + 1]));
                 }
             }
             return matches;
@@ -164,7 +164,7 @@ namespace PrivoLix.StyleGuard.Core
                 string[] splits = res.Split(",".ToCharArray());
                 for (int i = 0; i < splits.Length; i += 2)
                 {
-                    matches.Add(int.Parse(splits[i]), splits[i + 1]);
+                    matches.Add(int.Parse(splits[i]), Uri.UnescapeDataString(splits[i + 1]));
                 }
             }
             return matches;

@@ -43,7 +43,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 var rule1 = CreateRule(m1.Groups[2].Value + " " + m1.Groups[1].Value.Trim(), ruleEntries.Count + 1, "", "", false, RuleCategory.Informational);
                 ruleEntries.Add(rule1);
-                var rule2 = CreateRule(m1.Groups[1].Value.Trim(), ruleEntries.Count + 2, "", m1.Groups[2].Value + " " + m1.Groups[1].Value.Trim(), false, RuleCategory.Warning);
+                var rule2 = CreateRule(m1.Groups[1].Value.Trim(), ruleEntries.Count + 1, "", m1.Groups[2].Value + " " + m1.Groups[1].Value.Trim(), false, RuleCategory.Warning);
                 ruleEntries.Add(rule2);
                 headWord = m1.Groups[1].Value.Trim();
             }
@@ -258,11 +258,11 @@ namespace PrivoLix.StyleGuard.Core
                         {
                             var moreName = desc.Substring(firstClosingParIndex + 1, siblingParIndex - firstClosingParIndex -1);
                             int index;
-                            while ((index = moreName.IndexOf("</b>")) > 0)
+                            while ((index = moreName.IndexOf("</b>")) >= 0)
                             {
                                 moreName = moreName.Substring(0, index) + moreName.Substring(index + 4);
                             }
-                            while ((index = moreName.IndexOf("<b>")) > 0)
+                            while ((index = moreName.IndexOf("<b>")) >= 0)
                             {
                                 moreName = moreName.Substring(0, index) + moreName.Substring(index + 3);
                             }

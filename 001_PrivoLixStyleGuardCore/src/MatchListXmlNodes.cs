@@ -348,15 +348,19 @@ namespace PrivoLix.StyleGuard.Core
             catch (Exception ex)
             {
                 StyleGuardTrace.Log(StyleGuardTraceType.Error, "Creating new XML node", ex);
-                StyleGuardTrace.Log(StyleGuardTraceType.Error, string.Format("--- range = ({0}, {1}); range.Text = {2}", newRange.Start, newRange.End, newRange.Text));
-                Range prev = newRange.Duplicate;
-                prev.Start -= 20;
-                prev.End += 30;
-                string contextText = prev.Text;
-                // The context window is taken as 20 characters before and 30 after. Substring
-                // throws if the range is too near the document start, so this log can fail inside
-                // the catch.
-                StyleGuardTrace.Log(StyleGuardTraceType.Error, string.Format("--- Text = {0}[{1}]{2}", contextText.Substring(0, 20), contextText.Substring(20, newRange.Text.Length), contextText.Substring(20 + newRange.Text.Length)));
+                // The range is logged only once it was made
+                if (newRange != null)
+                {
+                    StyleGuardTrace.Log(StyleGuardTraceType.Error, string.Format("--- range = ({0}, {1}); range.Text = {2}", newRange.Start, newRange.End, newRange.Text));
+                    Range prev = newRange.Duplicate;
+                    prev.Start -= 20;
+                    prev.End += 30;
+                    string contextText = prev.Text;
+                    // The context window is up to 20 characters before and 30 after; near the
+                    // document start or end it holds fewer.
+                    int before = newRange.Start - prev.Start;
+                    StyleGuardTrace.Log(StyleGuardTraceType.Error, string.Format("--- Text = {0}[{1}]{2}", contextText.Substring(0, before), contextText.Substring(before, newRange.Text.Length), contextText.Substring(before + newRange.Text.Length)));
+                }
             }
             finally
             {
@@ -595,7 +599,7 @@ namespace PrivoLix.StyleGuard.Core
         public XmlNodeTag GetTagByMatchID(String matchid)
         {
             XmlNodeTags tags = GetAllTagsByMatchID(matchid);
-            return (tags.Count > 0 ? tags[1] : null);
+            return (tags.Count > 0 ? tags[0] : null);
         }
 
         public XmlNodeTags GetAllTagsByRuleID(string ruleid)
@@ -659,7 +663,8 @@ namespace PrivoLix.StyleGuard.Core
 
             XMLNodes nodes = GetObjectsInRange(start, end);
 
-            tags.AddRange(nodes.Cast<XMLNode>().Where(item => IsStyleGuardTag(item, type)).Select(item => new XmlNodeTag(item)));
+            if (nodes != null)
+                tags.AddRange(nodes.Cast<XMLNode>().Where(item => IsStyleGuardTag(item, type)).Select(item => new XmlNodeTag(item)));
 
             return tags;
         }

@@ -366,10 +366,8 @@ namespace PrivoLix.StyleGuard.Core
                 var tagsGroup = _matchList.GetAllTagsByMatchID(matchID);
 
                 deletedTags = new List<object>(tagsGroup.Count);
-                // For each tag of the match, every tag of the same rule is applied. A match with
-                // several tags repeats the rule lookup, and deletedTags can list a tag more than
-                // once.
-                foreach (var tag in tagsGroup)
+                // For each rule of the match's tags, every tag of that rule is applied once.
+                foreach (var tag in tagsGroup.GroupBy(t => t.GetRuleID()).Select(group => group.First()))
                 {
                     var ruleID = tag.GetRule().ID.ToString();
 
@@ -1658,14 +1656,15 @@ namespace PrivoLix.StyleGuard.Core
 
                         // The backward search continues while the found text still reaches into
                         // the modified range. Once it passes the range start, the search is set up
-                        // once, forward, from the range end. searchCapable stops the loop after
-                        // that next pass.
+                        // once, forward, from the range end, for the same underline. searchCapable
+                        // stops the loop after that next pass.
                         if (start.End >= modifiedRange.Start)
                         {
                             start.Find.Execute();
                         }
                         else
                         {
+                            var underline = start.Find.Font.Underline;
                             start = document.Range(Math.Max(0, modifiedRange.End) ,
                                                 Math.Min(modifiedRange.End, document.Content.End - 1));
                             searchCapable = false;
@@ -1674,6 +1673,8 @@ namespace PrivoLix.StyleGuard.Core
                             start.Find.Forward = true;
                             start.Find.Format = true;
                             start.Find.Wrap = Word.WdFindWrap.wdFindStop;
+                            start.Find.Font.Underline = underline;
+                            start.Find.Execute();
                         }
                     }
                 }

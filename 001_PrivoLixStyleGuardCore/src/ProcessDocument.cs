@@ -46,21 +46,16 @@ namespace PrivoLix.StyleGuard.Core
             {
                 try
                 {
-                    // The dictionary count is tried first; only when it gives zero are the regex
-                    // rule lists counted instead, so the total is not the sum of both.
                     total += tstDictSection.Count;
                 }
                 catch (Exception)
                 {
                 }
             }
-            if (total == 0)
-            {
-                if (styleSectionRules != null)
-                    total += styleSectionRules.Count;
-                if (styleDocumentRules != null)
-                    total += styleDocumentRules.Count;
-            }
+            if (styleSectionRules != null)
+                total += styleSectionRules.Count;
+            if (styleDocumentRules != null)
+                total += styleDocumentRules.Count;
             return total;
 
         }
@@ -337,134 +332,131 @@ namespace PrivoLix.StyleGuard.Core
                 {
                     StyleGuardTrace.Log(StyleGuardTraceType.Error, "In AnalyzeText (searching thr' literals): ", e);
                 }
+            }
 
 
-                StyleRule ruleBeingProcessed = null;
-                /* 2nd - Must handle the document as regular expressions */
-                try
+            StyleRule ruleBeingProcessed = null;
+            /* 2nd - Must handle the document as regular expressions */
+            try
+            {
+                Style currentStyle = null;
+                foreach (StyleRule rule in list)
                 {
-                    Style currentStyle = null;
-                    foreach (StyleRule rule in list)
+                    bool addedRegexMatch = false;
+
+                    ruleBeingProcessed = rule;
+                    // When a rule with StopCheckingWhenMatched has matched, currentStyle holds
+                    // its style and later rules of that style are skipped; this relies on a
+                    // style's rules being next to each other in the list.
+                    if (null == currentStyle
+                        || currentStyle != rule.ParentStyle)
                     {
-                        bool addedRegexMatch = false;
-
-                        ruleBeingProcessed = rule;
-                        // When a rule with StopCheckingWhenMatched has matched, currentStyle holds
-                        // its style and later rules of that style are skipped; this relies on a
-                        // style's rules being next to each other in the list.
-                        if (null == currentStyle
-                            || currentStyle != rule.ParentStyle)
+                        currentStyle = null;
+                        if (RuleType.RegularExpression == rule.Type)
                         {
-                            currentStyle = null;
-                            if (RuleType.RegularExpression == rule.Type)
+                            foreach (Match mt in rule.RegularExpression.Matches(text))
                             {
-                                foreach (Match mt in rule.RegularExpression.Matches(text))
+                                Guid ruleId = Guid.NewGuid();
+                                Style theStyle = rule.ParentStyle;
+                                Guid theRuleId = rule.ID;
+                                RuleScope ruleScope = rule.Scope;
+
+                                string alternate = String.Empty;
+                                string w = text.Substring(mt.Index, mt.Length);
+                                // Trailing carriage returns, vertical tabs and spaces are
+                                // trimmed so the reported word and its right context start at
+                                // the real word end.
+                                char[] trimChars = new char[] { '\r', (char)11/*Chr(11) -> vertical tab*/, ' ' }; // Trim carriage return AND vertical tab chars
+                                w = w.TrimEnd(trimChars);
+
+                                if (!String.IsNullOrEmpty(rule.SuggestionExpression))
                                 {
-                                    Guid ruleId = Guid.NewGuid();
-                                    Style theStyle = rule.ParentStyle;
-                                    Guid theRuleId = rule.ID;
-                                    RuleScope ruleScope = rule.Scope;
-
-                                    string alternate = String.Empty;
-                                    string w = text.Substring(mt.Index, mt.Length);
-                                    // Trailing carriage returns, vertical tabs and spaces are
-                                    // trimmed so the reported word and its right context start at
-                                    // the real word end.
-                                    char[] trimChars = new char[] { '\r', (char)11/*Chr(11) -> vertical tab*/, ' ' }; // Trim carriage return AND vertical tab chars
-                                    w = w.TrimEnd(trimChars);
-
-                                    if (!String.IsNullOrEmpty(rule.SuggestionExpression))
-                                    {
-                                        // The suggestion is a substitution pattern, so group
-                                        // references like $1 are filled from this match.
-                                        alternate = mt.Result(rule.SuggestionExpression);
-                                    }
-
-                                    // A rewrite that yields the same text is not a hit.
-                                    if (w != alternate)
-                                    {
-                                        /* Added where left and right ends of text is reached */
-                                        bool reachedLeftEnd = false;
-                                        bool reachedRightEnd = false;
-                                        MatchedItem matchedItem = new MatchedItem(rule, mt.Index,
-                                            w,
-                                            alternate, 
-                                            GetMatchLeftContext(text, mt.Index, w.Length, contextMargin, true, out reachedLeftEnd),
-                                            GetMatchRightContext(text, mt.Index, w.Length, contextMargin, true, out reachedRightEnd),
-                                            reachedLeftEnd, 
-                                            reachedRightEnd
-                                        );
-
-                                        // Overlap resolution assumes retval is ordered by start;
-                                        // it walks backwards from the end and stops at the first
-                                        // item that ends at or before this start.
-                                        int start2Diff = matchedItem.start;
-                                        int end2Diff = matchedItem.start + matchedItem.length;
-                                        bool noOverlap = true;
-
-                                        /* Addressing issue with overlapping - the enclosing match wins */
-                                        int j;
-                                        for (j = retval.Count - 1; j >= 0; j--)
-                                        {
-                                            StyleGuardTrace.Log(StyleGuardTraceType.Informational, string.Format("checking item {0} start = {1}; length = {2} -->{3}<--", j, retval[j].start, retval[j].length, retval[j].text));
-
-                                            /* if the previous item's start is less than our current items end...overlapping at all... */
-                                            if (retval[j].start <= end2Diff)
-                                            {
-                                                /* if the item's start + length is less than our start... stop looking, we're done.  The rest are lower value.*/
-                                                if (retval[j].start + retval[j].length <= start2Diff)
-                                                    break;
-
-                                                /* If the new match starts before the previous item or reaches its end, it replaces it */
-                                                if (start2Diff < retval[j].start || end2Diff >= retval[j].start + retval[j].length)
-                                                {
-                                                    retval.RemoveAt(j);
-                                                }
-                                                else
-                                                {
-                                                    /* We're done NOW - problems exist with accepting this rule */
-                                                    noOverlap = false;
-                                                    break;
-                                                }
-                                            }
-                                        }
-                                        if (noOverlap)
-                                        {
-                                            // j is -1 after a full scan and the insert goes at the
-                                            // front; after a break it is the index of the
-                                            // preceding item.
-                                            if (j <= 0)
-                                                j = 0;
-
-                                            retval.Insert(j, matchedItem);
-
-                                            addedRegexMatch = true;
-                                        }
-                                    }
+                                    // The suggestion is a substitution pattern, so group
+                                    // references like $1 are filled from this match.
+                                    alternate = mt.Result(rule.SuggestionExpression);
                                 }
 
+                                // A rewrite that yields the same text is not a hit.
+                                if (w != alternate)
+                                {
+                                    /* Added where left and right ends of text is reached */
+                                    bool reachedLeftEnd = false;
+                                    bool reachedRightEnd = false;
+                                    MatchedItem matchedItem = new MatchedItem(rule, mt.Index,
+                                        w,
+                                        alternate, 
+                                        GetMatchLeftContext(text, mt.Index, w.Length, contextMargin, true, out reachedLeftEnd),
+                                        GetMatchRightContext(text, mt.Index, w.Length, contextMargin, true, out reachedRightEnd),
+                                        reachedLeftEnd, 
+                                        reachedRightEnd
+                                    );
 
+                                    // Overlap resolution assumes retval is ordered by start;
+                                    // it walks backwards from the end and stops at the first
+                                    // item that ends at or before this start.
+                                    int start2Diff = matchedItem.start;
+                                    int end2Diff = matchedItem.start + matchedItem.length;
+                                    bool noOverlap = true;
+
+                                    /* Addressing issue with overlapping - the enclosing match wins */
+                                    int j;
+                                    for (j = retval.Count - 1; j >= 0; j--)
+                                    {
+                                        StyleGuardTrace.Log(StyleGuardTraceType.Informational, string.Format("checking item {0} start = {1}; length = {2} -->{3}<--", j, retval[j].start, retval[j].length, retval[j].text));
+
+                                        /* if the previous item's start is less than our current items end...overlapping at all... */
+                                        if (retval[j].start < end2Diff)
+                                        {
+                                            /* if the item's start + length is less than our start... stop looking, we're done.  The rest are lower value.*/
+                                            if (retval[j].start + retval[j].length <= start2Diff)
+                                                break;
+
+                                            /* If the new match starts before the previous item or reaches its end, it replaces it */
+                                            if (start2Diff < retval[j].start || end2Diff >= retval[j].start + retval[j].length)
+                                            {
+                                                retval.RemoveAt(j);
+                                            }
+                                            else
+                                            {
+                                                /* We're done NOW - problems exist with accepting this rule */
+                                                noOverlap = false;
+                                                break;
+                                            }
+                                        }
+                                    }
+                                    if (noOverlap)
+                                    {
+                                        // j is -1 after a full scan and the insert goes at the
+                                        // front; after a break it is the index of the
+                                        // preceding item and the insert goes after it.
+                                        retval.Insert(j + 1, matchedItem);
+
+                                        addedRegexMatch = true;
+                                    }
+                                }
                             }
 
-                            /* Stop checking the rest of this style's rules once a rule that asks for it has matched */
-                            if (addedRegexMatch && rule.StopCheckingWhenMatched)
-                            {
-                                currentStyle = rule.ParentStyle;
-                            }
+
+                        }
+
+                        /* Stop checking the rest of this style's rules once a rule that asks for it has matched */
+                        if (addedRegexMatch && rule.StopCheckingWhenMatched)
+                        {
+                            currentStyle = rule.ParentStyle;
                         }
                     }
                 }
-                catch (Exception e)
+            }
+            catch (Exception e)
+            {
+                string ruleInfo = "";
+                if (ruleBeingProcessed != null)
                 {
-                    string ruleInfo = "";
-                    if (ruleBeingProcessed != null)
-                    {
-                        // Details of the failing rule are logged; the catch makes one bad rule end
-                        // the regex pass but keeps every hit found so far.
-                        ruleInfo = string.Format("Collection: {0}; Style: {1} Rule: {2}; Desc: {3}\n", ruleBeingProcessed.ParentStyle.ParentCollection.Name, ruleBeingProcessed.ParentStyle.Name, ruleBeingProcessed.Order, ruleBeingProcessed.AdditionalDescription);
-                    }
-                    StyleGuardTrace.Log(StyleGuardTraceType.Error, "Failed - " + ruleInfo, e);
+                    // Details of the failing rule are logged; the catch makes one bad rule end
+                    // the regex pass but keeps every hit found so far.
+                    ruleInfo = string.Format("Collection: {0}; Style: {1} Rule: {2}; Desc: {3}\n", ruleBeingProcessed.ParentStyle.ParentCollection.Name, ruleBeingProcessed.ParentStyle.Name, ruleBeingProcessed.Order, ruleBeingProcessed.AdditionalDescription);
                 }
+                StyleGuardTrace.Log(StyleGuardTraceType.Error, "Failed - " + ruleInfo, e);
             }
 
             return retval;

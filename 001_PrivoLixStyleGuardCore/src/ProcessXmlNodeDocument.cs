@@ -128,8 +128,7 @@ namespace PrivoLix.StyleGuard.Core
         {
             if (string.IsNullOrWhiteSpace(matchID)) return null;
              var tags = _matchList.GetAllTagsByMatchID(matchID);
-            // A non-null but empty result would throw at tags[0]; this only guards against null.
-            if (tags == null) return null;
+            if (tags == null || tags.Count == 0) return null;
             return tags[0];
         }
 
@@ -347,7 +346,8 @@ namespace PrivoLix.StyleGuard.Core
                 var sgMatches = _matchList.GetAllTagsByMatchID(matchID);
                 deletedTags = new List<object>(sgMatches.Count);
 
-                foreach (XmlNodeTag match in sgMatches)
+                // The tags of a match that share a rule apply that rule once
+                foreach (XmlNodeTag match in sgMatches.GroupBy(t => t.GetRuleID()).Select(group => group.First()))
                 {
                     //Get the rule ID for the match so we can get all tags in the document
                     //that fall under this rule and process them
@@ -555,13 +555,18 @@ namespace PrivoLix.StyleGuard.Core
                 int trackChange;
                 int styleStatusbar;
                 // Track changes is disabled so that removing the markup is not recorded as a
-                // document revision. It is turned back on only if no delete throws.
+                // document revision. It is turned back on even if a delete throws.
                 Util.TemporaryDisableTrackChanges(document, out trackChange, out styleStatusbar);
 
-                foreach (XMLNode node in nodesToDelete)
-                    node.Delete();
-
-                Util.ReenableTemporaryTrackChanges(document, trackChange, styleStatusbar);
+                try
+                {
+                    foreach (XMLNode node in nodesToDelete)
+                        node.Delete();
+                }
+                finally
+                {
+                    Util.ReenableTemporaryTrackChanges(document, trackChange, styleStatusbar);
+                }
             }
             catch (Exception e)
             {

@@ -139,9 +139,12 @@ namespace PrivoLix.StyleGuard.Core {
 
         public void AddRule(StyleRule rule)
         {
-            try { Rules.Add(rule.ID, rule); }
+            try
+            {
+                Rules.Add(rule.ID, rule);
+                this.NotifyChange(null);
+            }
             catch { }
-            this.NotifyChange(null);
         }
     }
 }

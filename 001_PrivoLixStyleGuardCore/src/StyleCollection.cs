@@ -1218,32 +1218,35 @@ namespace PrivoLix.StyleGuard.Core
         currentLicense.AppendChild(license);
       }
 
-      // Write the file...
-      if (info.Exists)
+      // Write the file: Save replaces the old one only once the new archive is written, and the
+      // staged dictionary goes either way
+      try
       {
-        info.Delete();
+        using (ZipFile zip = new ZipFile())
+        {
+          if (filename.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase))
+          {
+            zip.Password = StyleGuardSystem.ZipCustomPassword;
+          }
+          else
+          {
+            zip.Password = StyleGuardSystem.ZipPassword;
+          }
+          // When no runtime path exists, the bare logo name is used, which resolves against the
+          // working directory.
+          if (string.IsNullOrEmpty(this.LogoFileRuntime))
+	            {
+              this.LogoFileRuntime = this.LogoFile;
+	            }
+          zip.AddFile(this.LogoFileRuntime, "");
+          zip.AddFile(info.DirectoryName + "\\dictionary.xml", "");
+          zip.Save(filename);
+        }
       }
-      using (ZipFile zip = new ZipFile())
+      finally
       {
-        if (filename.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase))
-        {
-          zip.Password = StyleGuardSystem.ZipCustomPassword;
-        }
-        else
-        {
-          zip.Password = StyleGuardSystem.ZipPassword;
-        }
-        // When no runtime path exists, the bare logo name is used, which resolves against the
-        // working directory.
-        if (string.IsNullOrEmpty(this.LogoFileRuntime))
-	          {
-            this.LogoFileRuntime = this.LogoFile;
-	          }
-        zip.AddFile(this.LogoFileRuntime, "");
-        zip.AddFile(info.DirectoryName + "\\dictionary.xml", "");
-        zip.Save(filename);
+        File.Delete(info.DirectoryName + "\\dictionary.xml");
       }
-      File.Delete(info.DirectoryName + "\\dictionary.xml");
 
       // put this here since we have to rewrite the file to zip it up anyways
       // and this way we generate the license.xml file if it didn't exist or was

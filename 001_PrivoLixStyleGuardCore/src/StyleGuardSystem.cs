@@ -94,12 +94,14 @@ namespace PrivoLix.StyleGuard.Core
                     // Key does not exist...
                     return;
                 }
+                regKey.Close();
 
                 var keyPath = (isAppKey ? DefaultRegistryRootLocation + Settings.CurrentAppType : DefaultCommonRegistryLocation);
                 regKey = Registry.CurrentUser.OpenSubKey(keyPath, true);
                 if (regKey != null)
                 {
-                    regKey.DeleteValue(name);
+                    using (regKey)
+                        regKey.DeleteValue(name);
                 }
             }
             catch (Exception ex)
@@ -115,7 +117,8 @@ namespace PrivoLix.StyleGuard.Core
         /// <returns>Value of the specified attribute</returns>
         public static string GetRegistryValue(string name)
         {
-            return GetRegistryValue(GetRegistryKey(true), name);
+            using (var registryKey = GetRegistryKey(true))
+                return GetRegistryValue(registryKey, name);
         }
 
         /// <summary>
@@ -125,7 +128,8 @@ namespace PrivoLix.StyleGuard.Core
         /// <returns>Returns the value of the specified attribute</returns>
         public static string GetAppRegistryValue(string name)
         {
-            return GetRegistryValue(GetAppRegistryKey(true), name);
+            using (var registryKey = GetAppRegistryKey(true))
+                return GetRegistryValue(registryKey, name);
         }
 
         /// <summary>

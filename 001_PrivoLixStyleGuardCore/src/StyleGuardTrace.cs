@@ -128,7 +128,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 StringBuilder sb = new StringBuilder(string.Empty);
                 sb.AppendLine("==========BEGIN==========");
-                sb.AppendLine(ex.InnerException == null ? ex.Message : ex.InnerException.StackTrace);
+                sb.AppendLine(ex.InnerException == null ? ex.Message : ex.InnerException.Message);
                 if (!string.IsNullOrEmpty(ex.StackTrace))
                 {
                     sb.AppendLine("   ---------------------");

@@ -169,7 +169,7 @@ namespace PrivoLix.StyleGuard.Core
             return ((IgnoreCase == r.IgnoreCase) && (Ignored == r.Ignored) && (MatchExpression == r.MatchExpression) && (Title == r.Title)
                 && (SuggestionExpression == r.SuggestionExpression) && (StopCheckingWhenMatched == r.StopCheckingWhenMatched) && (Order == r.Order)
                 && (IsInformational == r.IsInformational) && (AdditionalDescription == r.AdditionalDescription)
-                && Scope.ToString() == r.Scope.ToString() && (AutoCorrect == r.AutoCorrect) && (Type.ToString() == r.Type.ToString()));
+                && Scope.ToString() == r.Scope.ToString() && (AutoCorrect == r.AutoCorrect) && (Type.ToString() == r.Type.ToString()) && (Category == r.Category));
         }
 
     }

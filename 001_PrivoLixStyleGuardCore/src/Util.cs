@@ -367,7 +367,7 @@ namespace PrivoLix.StyleGuard.Core
             if (String.IsNullOrEmpty(s1))
             {
                 start = 0;
-                end = s2.Length;
+                end = s2?.Length ?? 0;
 
                 return !String.IsNullOrEmpty(s2);
             }

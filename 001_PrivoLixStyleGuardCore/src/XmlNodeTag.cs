@@ -112,11 +112,12 @@ namespace PrivoLix.StyleGuard.Core {
 				return _matchID ?? (_matchID = new Guid(GetMatchID()));
 			}
 			set {
-				// Writes the attribute on the node. Errors raised by Word are swallowed.
+				// Writes the attribute on the node and the cached id. Errors raised by Word are swallowed.
 				try {
 					XMLNode node = XmlNode.SelectSingleNode(xPathSelectNodesMatchId, prefixMapping, true);
 					if (node != null) {
 						node.NodeValue = value.ToString();
+						_matchID = value;
 					}
 				} catch {
 				}
@@ -254,7 +255,7 @@ namespace PrivoLix.StyleGuard.Core {
 			string styleId = GetStyleID();
 			string ruleId = GetRuleID();
 
-			return !string.IsNullOrEmpty(styleId) && !string.IsNullOrEmpty(ruleId) ? FindStyle(new Guid(styleId)).Rules[new Guid(ruleId)] : null;
+			return !string.IsNullOrEmpty(styleId) && !string.IsNullOrEmpty(ruleId) ? GetRule(FindStyle(new Guid(styleId))) : null;
 		}
 
 		public StyleRule GetRule(Style style) {
@@ -301,8 +302,11 @@ namespace PrivoLix.StyleGuard.Core {
 			}
 			// Delete the original node
 			XmlNode.Delete();
-			// Save a reference to the new node
+			// Save a reference to the new node; its name, type and range are read from it
 			XmlNode = newNode;
+			_name = null;
+			_range = null;
+			Type = GetTagType();
 		}
 
 		/// <summary>

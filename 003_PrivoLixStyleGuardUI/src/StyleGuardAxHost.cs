@@ -34,12 +34,15 @@ namespace PrivoLix.StyleGuard.UI
             // The manifest name must match the embedded name exactly; an unknown name gives a null
             // stream and a null result.
             string res = "PrivoLix.StyleGuard.UI.Resources." + imageName;
-            Stream imageStream = asm.GetManifestResourceStream(res);
+            using (Stream imageStream = asm.GetManifestResourceStream(res))
+            {
+                if (imageStream == null)
+                    return null;
 
-            if (imageStream == null)
-                return null;
-
-            return (stdole.IPictureDisp)AxHost.GetIPictureDispFromPicture(System.Drawing.Image.FromStream(imageStream));
+                // The picture holds its own copy, so the stream and the image are released here.
+                using (var image = System.Drawing.Image.FromStream(imageStream))
+                    return (stdole.IPictureDisp)AxHost.GetIPictureDispFromPicture(image);
+            }
         }
 
         public static void SetCommandBarButtonImage(Microsoft.Office.Core.CommandBarButton control, string imageName, string maskName)

@@ -925,11 +925,17 @@ namespace PrivoLix.StyleGuard.UI
                 {
                     _abortProcessing = true;
 
-                    // The result is shown before obsolete tags are deleted. The count is refreshed
-                    // in finally, even after a failure.
-                    ProcessDocument.ApplyMatch(matchID, out matchedTag, out matchesToDelete);
-                    if (matchedTag != null) ShowMatchedIssue(matchedTag, MatchChangeType.ChangeOne);
-                    ProcessDocument.DeleteTags(matchesToDelete);
+                    // The result is shown before obsolete tags are deleted, under the scan lock as in
+                    // ApplyMatchAll. The count is refreshed in finally, even after a failure.
+                    using (var lockObj = new LockHolder<object>(_sgLockHandle, 3000))
+                    {
+                        if (lockObj.LockSuccessful)
+                        {
+                            ProcessDocument.ApplyMatch(matchID, out matchedTag, out matchesToDelete);
+                            if (matchedTag != null) ShowMatchedIssue(matchedTag, MatchChangeType.ChangeOne);
+                            ProcessDocument.DeleteTags(matchesToDelete);
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -1428,7 +1434,7 @@ namespace PrivoLix.StyleGuard.UI
                             }
                             if (removeEndpoint1 > 0)
                             {
-                                strM = strM.Remove(startTemplate1, (removeEndpoint1 - startTemplate1));
+                                strM = strM.Remove(startTemplate1, (removeEndpoint1 + "</table>".Length - startTemplate1));
                             }
                             strM = strM.Remove(startStringIndex, "<div style='display:none'>###suggestion###</div>".Length);
                         }
@@ -1972,8 +1978,8 @@ namespace PrivoLix.StyleGuard.UI
         private void StatusBarStrip_Paint(object sender, PaintEventArgs e)
         {
             // Draws a one-pixel separator along the strip's top edge.
-            var p = new Pen(Color.FromArgb(255, 147, 154, 163), 1);
-            e.Graphics.DrawLine(p, 0, 0, StatusBarStrip.Width, 0);
+            using (var p = new Pen(Color.FromArgb(255, 147, 154, 163), 1))
+                e.Graphics.DrawLine(p, 0, 0, StatusBarStrip.Width, 0);
         }
 
         public void Invalidate(String ruleid)
@@ -2012,8 +2018,9 @@ namespace PrivoLix.StyleGuard.UI
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    StyleGuardTrace.Log(StyleGuardTraceType.Error, "StyleGuardControlBase: Invalidate() Failed", ex);
                 }
             })
             {

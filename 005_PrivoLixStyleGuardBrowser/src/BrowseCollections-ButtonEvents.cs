@@ -149,9 +149,10 @@ namespace PrivoLix.StyleGuard.Browser
                     DisplayDetail("", "Loading Server Collection Information ...", "Processing information from the server about available collections.");
                 }
 
+                // A load that failed will not complete either
                 for (int countDown = 20; countDown > 0; countDown--)
                 {
-                    if (ServerCollectionState.Equals(ServerCollectionStatus.Completed))
+                    if (ServerCollectionState.Equals(ServerCollectionStatus.Completed) || ServerCollectionState.Equals(ServerCollectionStatus.Failed))
                     {
                         break;
                     }
@@ -383,14 +384,9 @@ namespace PrivoLix.StyleGuard.Browser
                     _serverCollections.Add(new ServerCollection { ID = id, Installed = installed, Name = name, Description = desc, Author = author, LogoPath = logo, Price = price, FileName = filenameOnly, FullPathFileName = filename, License = license, LatestVersion = new Version(element.Attributes["version"].Value), UploadDate = _uploaddate });
                 }
 
-                if (serverCollectionsListView.InvokeRequired)
-                {
-                    serverCollectionsListView.Invoke(new MethodInvoker(UpdateServerCollectionImages));
-                }
-                else
-                {
-                    UpdateServerCollectionImages();
-                }
+                // The logos are downloaded here, off the UI thread; only adding them to the lists
+                // runs on it.
+                UpdateServerCollectionImages();
 
                 ServerCollectionState = ServerCollectionStatus.Completed;
                 ServerCollectionsUpdated = true;
@@ -427,14 +423,23 @@ namespace PrivoLix.StyleGuard.Browser
                             }
                             catch
                             {
+                                File.Delete(tempLogoFileName);
                                 continue;
                             }
                         }
                     }
 
-                    logoImages.Images.Add(serverCollection.ID.ToString(), Image.FromStream(new MemoryStream(File.ReadAllBytes(tempLogoFileName))));
-                    smallLogoImages.Images.Add(serverCollection.ID.ToString(), Image.FromStream(new MemoryStream(File.ReadAllBytes(tempLogoFileName))));
+                    var logoData = File.ReadAllBytes(tempLogoFileName);
                     File.Delete(tempLogoFileName);
+                    var logo = Image.FromStream(new MemoryStream(logoData));
+                    var smallLogo = Image.FromStream(new MemoryStream(logoData));
+                    var id = serverCollection.ID.ToString();
+                    // Posted, not waited for: the UI thread may be waiting for this load to complete
+                    serverCollectionsListView.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        logoImages.Images.Add(id, logo);
+                        smallLogoImages.Images.Add(id, smallLogo);
+                    }));
                 }
             }
             catch (Exception ex)

@@ -49,7 +49,7 @@ namespace PrivoLix.StyleGuard.Browser
                 }
 
                 // fill in the right side border & the left side border
-                for (int i = 0; i < Width; i += 9)
+                for (int i = 0; i < Height; i += 9)
                 {
                     g.DrawImage(this.borderImages.Images[3], new Rectangle(R6.Left, R6.Top + i, R6.Width, 10));
                     g.DrawImage(this.borderImages.Images[7], new Rectangle(R4.Left, R4.Top + i, R4.Width, 10));

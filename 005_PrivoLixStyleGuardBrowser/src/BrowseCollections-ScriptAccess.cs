@@ -87,6 +87,12 @@ namespace PrivoLix.StyleGuard.Browser
 
             try
             {
+                // Only a collection file in the styles folder is removed
+                if (Path.GetDirectoryName(filename) != Path.GetDirectoryName(StyleGuardSystem.StylesPath))
+                {
+                    throw new ArgumentException("Invalid collection file name");
+                }
+
                 File.Delete(filename);
 
                 var col = _collections.Find(c => c.ID.ToString() == collectionID);
@@ -130,8 +136,8 @@ namespace PrivoLix.StyleGuard.Browser
 
                 string tempFilenamePath = Path.Combine(TempDownloadFilePath, filename);
 
-                var client = new WebClient();
-                client.DownloadFile(downloadLocationUrl, tempFilenamePath);
+                using (var client = new WebClient())
+                    client.DownloadFile(downloadLocationUrl, tempFilenamePath);
 
                 InstallStyleCollectionFile(filename, collectionID);
                 collectionsChanged = true;
@@ -206,7 +212,10 @@ namespace PrivoLix.StyleGuard.Browser
                         using (var zip = new ZipFile(TEMP_DOWNLOAD_STYLE_FILE_PATH))
                         {
                             zip.Password = TEMP_DOWNLOAD_STYLE_FILE_PATH.EndsWith(".sgcollection", StringComparison.OrdinalIgnoreCase) ? StyleGuardSystem.ZipCustomPassword?.Trim() : StyleGuardSystem.ZipPassword?.Trim();
-                            zip.RemoveEntry("license.xml");
+                            if (zip.ContainsEntry("license.xml"))
+                            {
+                                zip.RemoveEntry("license.xml");
+                            }
                             zip.AddFile(INSTALLED_LICENSE_FILE_PATH, "");
                             zip.Save();
                         }

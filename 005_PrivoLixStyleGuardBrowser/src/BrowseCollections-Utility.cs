@@ -328,7 +328,8 @@ namespace PrivoLix.StyleGuard.Browser
             {
                 WaitForServerCollectionIfNotReady(true);
 
-                var upgrade = _serverCollections.Find(c => c.ID == col.ID);
+                // A load that failed meanwhile has dropped the list
+                var upgrade = _serverCollections?.Find(c => c.ID == col.ID);
 
                 if ((upgrade != null) && (new Version(col.Version + ".0") < upgrade.LatestVersion))
                 {

@@ -83,7 +83,7 @@ namespace PrivoLix.StyleGuard.Tests
         }
 
         /// <summary>Starts the form on an STA thread and runs the test there; bounded by a minute.</summary>
-        void Run(string[] args, Action<BrowseCollections> test)
+        void Run(string[] args, Action<BrowseCollections> test, bool waitForServer = true)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -105,7 +105,7 @@ namespace PrivoLix.StyleGuard.Tests
                         Application.DoEvents();
                         timer.Start();
                         form.Show();
-                        Pump(() => State(form) == "Completed" || State(form) == "Failed");
+                        Pump(() => !waitForServer || State(form) == "Completed" || State(form) == "Failed");
                         test(form);
                     }
                 }
@@ -225,6 +225,7 @@ namespace PrivoLix.StyleGuard.Tests
             var files = root + "download/StyleCollections/";
             Collection(files, "alpha.styleguard", "Alpha", OtherId);
             Collection(files, "mini.styleguard", "Mini", MiniId, 2);
+            Collection(files + "unlicensed/", "mini.styleguard", "Mini", MiniId, 3, null);
             new System.Drawing.Bitmap(16, 16).Save(files + "alpha.png", System.Drawing.Imaging.ImageFormat.Png);
             File.WriteAllText(files + "styles.xml", "<Collections>" +
                 "<Collection id='" + OtherId + "' version='1.0' name='Alpha' desc='First' author='Tests' license='Free' price='0' filename='download/StyleCollections/alpha.styleguard' logo='download/StyleCollections/alpha.png' uploaddate='2024-01-15'/>" +
@@ -233,6 +234,7 @@ namespace PrivoLix.StyleGuard.Tests
             Collection(dir, "mini.styleguard", "Mini", MiniId, 1, "<ProductLicenses><License activationmode=\"NoActivation\" note=\"kept\"/></ProductLicenses>");
             UserSettings.Load(true);
 
+            // The download tab is opened while the server's list is still loading.
             Run(null, form =>
             {
                 var download = Find<RadioButton>(form, "moreCollectionsRadioButton");
@@ -244,11 +246,15 @@ namespace PrivoLix.StyleGuard.Tests
                 Assert.Empty(Listed(form, "serverCollectionsListView"));
 
                 form.UpdateStyleFile(url + "download/StyleCollections/mini.styleguard", "mini.styleguard", MiniId);
-            });
+                Assert.Equal("2", new StyleCollection(dir + "mini.styleguard").Version);
+
+                // A downloaded file with no licence of its own takes the installed one too.
+                form.UpdateStyleFile(url + "download/StyleCollections/unlicensed/mini.styleguard", "mini.styleguard", MiniId);
+            }, false);
             Assert.Empty(dialogs);
             Assert.Equal("Alpha", new StyleCollection(dir + "alpha.styleguard").Name);
             var mini = new StyleCollection(dir + "mini.styleguard");
-            Assert.Equal("2", mini.Version);
+            Assert.Equal("3", mini.Version);
             Assert.Contains("kept", mini.LoadLicenseFile().OuterXml);
         }
 
@@ -288,6 +294,7 @@ namespace PrivoLix.StyleGuard.Tests
         public void RemoveCollectionAsksFirst()
         {
             var file = Collection(dir, "mini.styleguard", "Mini", MiniId);
+            var outside = Collection(dir + "downloads", "other.styleguard", "Other", OtherId);
             UserSettings.Load(true);
 
             Run(null, form =>
@@ -297,10 +304,13 @@ namespace PrivoLix.StyleGuard.Tests
                 Assert.True(File.Exists(file));
 
                 answer = d => d.DialogResult = DialogResult.Yes;
+                form.RemoveStyleFile(outside, OtherId);
+                Assert.True(File.Exists(outside));
                 form.RemoveStyleFile(file, MiniId);
                 Assert.Empty(Listed(form, "collectionsListView"));
             });
-            Assert.Equal(new[] { "StyleGuard", "StyleGuard" }, dialogs);
+            // Asked, asked and refused (a file outside the styles folder), asked.
+            Assert.Equal(new[] { "StyleGuard", "StyleGuard", "StyleGuard", "StyleGuard" }, dialogs);
             Assert.False(File.Exists(file));
         }
 

@@ -60,6 +60,12 @@ namespace PrivoLix.StyleGuard.Tests
             Assert.Equal(new[] { "word", "plural" }, loaded.Templates.Values.Single().ArgumentNames.Select(a => a.Name));
             Assert.Equal(StyleCategory.Inorganic_Compound, loaded.StylesListSourceID["src-gray"].Category);
             Assert.Equal("the typo", loaded.StylesListSourceID["src-teh"].Name);
+
+            // A save that fails, here on a missing logo, keeps the saved file and leaves no staged dictionary.
+            loaded.LogoFileRuntime = dir + "missing.png";
+            Assert.ThrowsAny<Exception>(() => loaded.SaveStylesCollection());
+            Assert.Equal("the typo", new StyleCollection(collection.FileName).StylesListSourceID["src-teh"].Name);
+            Assert.False(File.Exists(dir + "dictionary.xml"));
         }
 
         [Fact]
@@ -121,6 +127,26 @@ namespace PrivoLix.StyleGuard.Tests
             Assert.Null(index.Find("colours", '\0', true));
             Assert.Null(index.Find("teh", '\0', true));
             Assert.Empty(Dictionary.StyleSectionRules);
+        }
+
+        [Fact]
+        public void AnalyzeTextReportsMatchesInTextOrderForEachScope()
+        {
+            var dir = TestFiles.UseNewFolder();
+            TestFiles.WriteCollection(dir, "text.styleguard", "<Styles name=\"Text\" version=\"1\" logo=\"minilogo.png\">" +
+                "<Style id=\"6f1c2a53-0000-4000-8000-000000000060\" name=\"colour\" description=\"d\" importance=\"6\" category=\"Dictionary_Terms\">" +
+                "<Rule id=\"6f1c2a53-0000-4000-8000-000000000061\" match=\"colour\" suggest=\"color\" type=\"Literal\" category=\"Error\"/></Style>" +
+                "<Style id=\"6f1c2a53-0000-4000-8000-000000000062\" name=\"grey\" description=\"d\" importance=\"6\" category=\"Dictionary_Terms\">" +
+                "<Rule id=\"6f1c2a53-0000-4000-8000-000000000063\" match=\"\\bgrey\\b\" suggest=\"gray\" type=\"RegularExpression\" category=\"Error\"/>" +
+                "<Rule id=\"6f1c2a53-0000-4000-8000-000000000064\" match=\"\\bagain\\b\" suggest=\"once more\" type=\"RegularExpression\" category=\"Error\" scope=\"Document\"/></Style></Styles>");
+            UserSettings.Load(true);
+            ProcessDocument.BuildSearchDictionary();
+            const string text = "The colour is grey. A colour again.";
+            Func<RuleScope, string> analyze = scope => string.Join(" ", ProcessDocument.AnalyzeText(text, scope).Select(m => m.text + "@" + m.start));
+
+            // A regex hit goes after the literal hit before it.
+            Assert.Equal("colour@4 grey@14 colour@22", analyze(RuleScope.Section));
+            Assert.Equal("again@29", analyze(RuleScope.Document));
         }
 
         [Fact]

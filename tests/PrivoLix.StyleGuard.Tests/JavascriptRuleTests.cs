@@ -15,6 +15,9 @@ namespace PrivoLix.StyleGuard.Tests
             Assert.Equal("COL", fixes[4]);
             Assert.Equal("COL", fixes[15]);
             Assert.Equal(fixes, Evaluator.GetFixList());
+
+            // A fix text may hold the list's own separator.
+            Assert.Equal("1,000 mice", Evaluator.Fix("FixMatch(4, '1,000 mice');", "the colour")[4]);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,15 +146,44 @@ namespace PrivoLix.StyleGuard.Tests
             object matched;
             IList<object> deleted;
 
-            process.ApplyMatch(Tags(process, doc)[1].GetMatchID(), out matched, out deleted);
+            var applied = Tags(process, doc)[1].GetMatchID();
+            process.ApplyMatch(applied, out matched, out deleted);
             process.DeleteTags(deleted);
             Assert.Equal("The colour is gray.\rNothing here.\rA grey colour again.", doc.Content.Text.TrimEnd('\r'));
             Assert.Equal(3, Tags(process, doc).Count);
+            Assert.Null(process.GetTagByMatchID(applied));
 
             process.ApplyMatchAll(Tags(process, doc)[0].GetMatchID(), out matched, out deleted);
             process.DeleteTags(deleted);
             Assert.Equal("The color is gray.\rNothing here.\rA grey color again.", doc.Content.Text.TrimEnd('\r'));
             Assert.Equal("grey>gray@gray", Describe(Tags(process, doc)));
+        }
+
+        [Fact]
+        public void XmlNodeTagFollowsItsNodeThroughChanges()
+        {
+            var doc = NewDocument();
+            var process = Scan(doc, false);
+            var tag = (XmlNodeTag)Tags(process, doc)[0];
+
+            Assert.Equal(tag.GetMatchID(), tag.MatchID.ToString());
+            var id = Guid.NewGuid();
+            tag.MatchID = id;
+            Assert.Equal(id, tag.MatchID);
+
+            // Underline off, then on again: each conversion reads the node made by the one before.
+            process.RemoveUnderline(tag);
+            Assert.Equal(TagType.SGGlobalTag, tag.Type);
+            process.ShowUnderline(tag);
+            Assert.Equal(TagType.SGTag, tag.Type);
+            Assert.Equal("SGTag", tag.XmlNode.BaseName);
+            Assert.Equal("colour", tag.Range.Text);
+
+            // A tag whose style no loaded collection holds, as in a document tagged on another machine.
+            UserSettings.AllUserStyleCollections.Clear();
+            var orphan = process.GetTag(tag.XmlNode);
+            Assert.Null(orphan.GetStyle());
+            Assert.Null(orphan.GetRule());
         }
 
         [Theory, InlineData(false), InlineData(true)]
