@@ -252,10 +252,7 @@ namespace PrivoLix.StyleGuard.Core {
 		}
 
 		public StyleRule GetRule() {
-			string styleId = GetStyleID();
-			string ruleId = GetRuleID();
-
-			return !string.IsNullOrEmpty(styleId) && !string.IsNullOrEmpty(ruleId) ? GetRule(FindStyle(new Guid(styleId))) : null;
+			return GetRule(GetStyle());
 		}
 
 		public StyleRule GetRule(Style style) {
