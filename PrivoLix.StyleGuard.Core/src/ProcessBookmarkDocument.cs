@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using bmk = Microsoft.Office.Interop.Word.Bookmark;
 using Find = Microsoft.Office.Interop.Word.Find;
 using Range = Microsoft.Office.Interop.Word.Range;
 using Variant = System.Object;
@@ -72,8 +71,8 @@ namespace PrivoLix.StyleGuard.Core
             try
             {
                 // A non-Bookmark node fails the cast and is logged, and null is returned.
-                var bmt = (bmk)node;
-                var tag = _matchList.BookmarkTags.GetBookmarkTagByBookmarkName(bmt);
+                var bookmark = (Word.Bookmark)node;
+                var tag = _matchList.BookmarkTags.GetBookmarkTagByBookmarkName(bookmark);
                 return tag;
             }
             catch (Exception ex)
@@ -134,7 +133,7 @@ namespace PrivoLix.StyleGuard.Core
                 if (tag != null)
                 {
                     ValidateObjectType(tag, typeof(Word.Bookmark), true);
-                    var doctag = _matchList.BookmarkTags.GetBookmarkTagByBookmarkName((bmk)tag);
+                    var doctag = _matchList.BookmarkTags.GetBookmarkTagByBookmarkName((Word.Bookmark)tag);
 
                     // An unknown bookmark yields an empty string, the same as a null tag or a
                     // failure.
@@ -200,7 +199,7 @@ namespace PrivoLix.StyleGuard.Core
                 var tmpEnd = end < document.Content.End ? end : document.Content.End;
                 Range checkRange = document.Range(tmpStart, tmpEnd);
 
-                foreach (bmk item in checkRange.Bookmarks)
+                foreach (Word.Bookmark item in checkRange.Bookmarks)
                 {
                     var removeFlag = false;
                     
