@@ -97,9 +97,9 @@ namespace PrivoLix.StyleGuard.Core
                 return taglist;
             }
 
-            var tTags = _matchList.GetAllTagsByRuleID(ruleID);
-            //Why return a generic version of tTags? because its a list of BookmarkTags which can't be cast directly to a list of objects... no prob, let LINQ do it for us..
-            taglist.AddRange(tTags.Cast<object>());
+            var tags = _matchList.GetAllTagsByRuleID(ruleID);
+            //Why return a generic version of tags? because its a list of BookmarkTags which can't be cast directly to a list of objects... no prob, let LINQ do it for us..
+            taglist.AddRange(tags.Cast<object>());
 
             return taglist;
         }
@@ -115,9 +115,9 @@ namespace PrivoLix.StyleGuard.Core
 
             if (String.IsNullOrWhiteSpace(matchID)) { return taglist; }
 
-            var tTags = _matchList.GetAllTagsByMatchID(matchID);
-            //Why return a generic version of tTags? because its a list of BookmarkTags which can't be cast directly to a list of objects... no prob, let LINQ do it for us..
-            taglist.AddRange(tTags.Cast<object>());
+            var tags = _matchList.GetAllTagsByMatchID(matchID);
+            //Why return a generic version of tags? because its a list of BookmarkTags which can't be cast directly to a list of objects... no prob, let LINQ do it for us..
+            taglist.AddRange(tags.Cast<object>());
             return taglist;
         }
 
@@ -923,11 +923,11 @@ namespace PrivoLix.StyleGuard.Core
                                     if (style.Category != StyleCategory.Ignore_Terms)
                                     {
                                         var id = System.Guid.NewGuid();
-                                        var unitID = rule.ID;
-                                        var unit = style.Rules[unitID];
+                                        var ruleID = rule.ID;
+                                        var styleRule = style.Rules[ruleID];
 
-                                        var wxrText = outText.Substring(0, termLenght);
-                                        var suggestion = unit.SuggestionExpression;
+                                        var termText = outText.Substring(0, termLenght);
+                                        var suggestion = styleRule.SuggestionExpression;
 
                                         // A plain difference between the text and the suggestion
                                         // counts as a match. An IgnoreCase rule still does not
@@ -935,8 +935,8 @@ namespace PrivoLix.StyleGuard.Core
                                         // suggestion apart from case, so "USA" against "usa" is
                                         // not flagged. In that case no suggestion is offered
                                         // either.
-                                        var matchFound = wxrText != suggestion;
-                                        if (unit.IgnoreCase && wxrText.ToUpper() == wxrText && wxrText.ToUpper() == suggestion.ToUpper())
+                                        var matchFound = termText != suggestion;
+                                        if (styleRule.IgnoreCase && termText.ToUpper() == termText && termText.ToUpper() == suggestion.ToUpper())
                                         {
                                             matchFound = false;
                                             suggestion = null;
@@ -945,11 +945,11 @@ namespace PrivoLix.StyleGuard.Core
                                         // Informational hits are tagged only when the user shows
                                         // them and the rule is ErrorAndInformational. Otherwise
                                         // only real differences are tagged.
-                                        if (matchFound || (showInformational && unit.Category == RuleCategory.ErrorAndInformational)) //Ignore Informationals while in editing...
+                                        if (matchFound || (showInformational && styleRule.Category == RuleCategory.ErrorAndInformational)) //Ignore Informationals while in editing...
                                         {
                                             processRule = true;
                                             //If we are adjusting case, do not change case due to insert methods. (This is where special logic around case is found).
-                                            if (suggestion != null && wxrText[0] == char.ToUpper(wxrText[0]) && !string.IsNullOrWhiteSpace(text) && !String.IsNullOrEmpty(suggestion) && suggestion.Length > 1)
+                                            if (suggestion != null && termText[0] == char.ToUpper(termText[0]) && !string.IsNullOrWhiteSpace(text) && !String.IsNullOrEmpty(suggestion) && suggestion.Length > 1)
                                             {
                                                 var startOfSentence = true;
                                                 if (textPos != 0)
@@ -975,20 +975,20 @@ namespace PrivoLix.StyleGuard.Core
                                                 {
                                                     //Smart case: capitalize the suggestion at the start of a sentence..
                                                     suggestion = String.Concat(Char.ToUpper(suggestion[0]).ToString(), suggestion.Substring(1));
-                                                    if (suggestion == wxrText) { processRule = false; }
+                                                    if (suggestion == termText) { processRule = false; }
                                                 }
                                             }
 
                                             if (processRule)
                                             {
-                                                var documentRule = (unit.Scope == RuleScope.Document);
+                                                var documentRule = (styleRule.Scope == RuleScope.Document);
 
                                                 // Only a real match carries the suggestion. An
                                                 // informational-only tag is inserted with an empty
                                                 // suggestion. tag_start and info_start come back as
                                                 // document positions used for stale-tag removal
                                                 // below.
-                                                bmt_next = _matchList.InsertTag(id, style.ID, unitID, locBase, locEnd, textPos, termLenght, wxrText, matchFound ? suggestion : "", documentRule, out tag_start, out info_start, hasRevisions);
+                                                bmt_next = _matchList.InsertTag(id, style.ID, ruleID, locBase, locEnd, textPos, termLenght, termText, matchFound ? suggestion : "", documentRule, out tag_start, out info_start, hasRevisions);
 
                                                 // Tags created for the same term by successive rules
                                                 // in the chain are linked both ways. The earlier tag
