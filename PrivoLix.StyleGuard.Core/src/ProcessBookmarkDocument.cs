@@ -595,7 +595,7 @@ namespace PrivoLix.StyleGuard.Core
                 _matchList.EnableShowHiddenBookmarks(false);
                 // Only bookmarks named with the "_SG_" prefix are collected. They are copied into
                 // a list first, so deleting them does not alter the collection being enumerated.
-                var nodes = ((Microsoft.Office.Interop.Word.Document)(document)).Bookmarks.Cast<Microsoft.Office.Interop.Word.Bookmark>().Where(bm => bm.Name.StartsWith("_SG_")).ToList();
+                var nodes = document.Bookmarks.Cast<Microsoft.Office.Interop.Word.Bookmark>().Where(bm => bm.Name.StartsWith("_SG_")).ToList();
                 if (nodes.Count > 0)
                 {
                     int oldRevisionsView = -1;

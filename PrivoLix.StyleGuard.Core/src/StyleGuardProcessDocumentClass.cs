@@ -634,7 +634,7 @@ namespace PrivoLix.StyleGuard.Core {
 
             // Re-apply the original underline attributes to the pasted text.
             matchRange.Font.Underline = originalFont.Underline;
-            matchRange.Font.UnderlineColor = (WdColor)originalFont.UnderlineColor;
+            matchRange.Font.UnderlineColor = originalFont.UnderlineColor;
         }
         #endregion
     }
