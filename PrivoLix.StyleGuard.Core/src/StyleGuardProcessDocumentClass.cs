@@ -24,14 +24,14 @@ namespace PrivoLix.StyleGuard.Core {
         public string CurMatchId = null;
         public readonly int DefaultTagSearchDistance = 300;
 
-        public delegate void FuncA(Document doc, int undoCount, bool updateLastDocumentText = false);
+        public delegate void IncrementUndoItemsFunc(Document doc, int undoCount, bool updateLastDocumentText = false);
         public delegate object GetNearestTagFunc(int searchStart, ref int thisDistance, SearchDirection searchDirection);
 
 
         public Document document { get; private set; }
 
-        private FuncA _incrementUndoItemsDelegate = null;
-        public FuncA IncrementUndoItemsDelegate {
+        private IncrementUndoItemsFunc _incrementUndoItemsDelegate = null;
+        public IncrementUndoItemsFunc IncrementUndoItemsDelegate {
             get { return _incrementUndoItemsDelegate; }
             set { _incrementUndoItemsDelegate = value; }
         }
