@@ -219,14 +219,14 @@ namespace PrivoLix.StyleGuard.Core
 
                                     string foundString = docText.Substring(0, wordEnd);
                                     string repString = rule.SuggestionExpression;
-                                    bool manysomewhatdeterminer = foundString != repString;
+                                    bool matchFound = foundString != repString;
                                     // A match counts as unchanged only if it is already all upper
                                     // case and equals the suggestion ignoring case; then nothing
                                     // is suggested and the hit is dropped unless informational
                                     // rules are shown.
                                     if (rule.IgnoreCase && foundString.ToUpper() == foundString && foundString.ToUpper() == repString.ToUpper())
                                     {
-                                        manysomewhatdeterminer = false;
+                                        matchFound = false;
                                         repString = null;
                                     }
 
@@ -234,7 +234,7 @@ namespace PrivoLix.StyleGuard.Core
                                     // Identical found and suggested text is still reported when
                                     // informational display is on and the rule is
                                     // ErrorAndInformational.
-                                    if (manysomewhatdeterminer || (informational && rule.Category == RuleCategory.ErrorAndInformational))
+                                    if (matchFound || (informational && rule.Category == RuleCategory.ErrorAndInformational))
                                     {
                                         if (repString != null && foundString[0] == char.ToUpper(foundString[0]) && !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(repString) && repString.Length > 1)
                                         {
