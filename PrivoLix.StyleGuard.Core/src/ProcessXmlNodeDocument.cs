@@ -857,13 +857,10 @@ namespace PrivoLix.StyleGuard.Core
                                 var searchMatch = Guid.NewGuid();
                                 var curRuleID = ((StyleRule)tstEntry.Value).ID;
                                 var curStyleRule = curStyle.Rules[curRuleID];
-                                bool bSuggestionItemsAreEqual = true;
+                                bool bSuggestionItemsDiffer = true;
                                 string strMatchingText = searchText.Substring(0, searchLen);
                                 string strSuggestedText = curStyleRule.SuggestionExpression;
-                                // Despite its name, itemsAreEqual is true when the matched text
-                                // differs from the suggestion, meaning there is something to
-                                // correct.
-                                bool itemsAreEqual = (strMatchingText != strSuggestedText);
+                                bool itemsDiffer = (strMatchingText != strSuggestedText);
                                 if (curStyleRule.IgnoreCase)
                                 {
                                     //This part is a bit tricky...
@@ -872,15 +869,15 @@ namespace PrivoLix.StyleGuard.Core
                                     {
                                         //If we're ignoring case and the suggested text
                                         //and the match are the same size and it's UPPERCASE ignore
-                                        itemsAreEqual = false;
-                                        // Clearing the suggestion leaves itemsAreEqual false, so
+                                        itemsDiffer = false;
+                                        // Clearing the suggestion leaves itemsDiffer false, so
                                         // an all-uppercase match that equals the suggestion apart
                                         // from case is only tagged when informational display
                                         // applies. It is then inserted with an empty suggestion.
                                         strSuggestedText = null; //force these requal
                                     }
                                 }
-                                if (itemsAreEqual
+                                if (itemsDiffer
                                     || ((showInformational) && (curStyleRule.Category
                                     == RuleCategory.ErrorAndInformational)))
                                 {
@@ -906,10 +903,10 @@ namespace PrivoLix.StyleGuard.Core
                                             char strSuggestion = char.ToUpper(strSuggestedText[0]);
                                             strSuggestedText = strSuggestion + strSuggestedText.Substring(1);
                                             if (strSuggestedText == strMatchingText)
-                                                bSuggestionItemsAreEqual = false;
+                                                bSuggestionItemsDiffer = false;
                                         }
                                     }
-                                    if (bSuggestionItemsAreEqual)
+                                    if (bSuggestionItemsDiffer)
                                     {
                                         bool documentLevel = curStyleRule.Scope == RuleScope.Document;
                                         // A negative tag count from the caller is passed on as -1
@@ -926,7 +923,7 @@ namespace PrivoLix.StyleGuard.Core
                                         }
                                         _matchList.InsertTag(searchMatch, curStyle.ID, curRuleID,
                                             locBase, locEnd, searchPos, searchLen, strMatchingText,
-                                            itemsAreEqual ? strSuggestedText : "", documentLevel,
+                                            itemsDiffer ? strSuggestedText : "", documentLevel,
                                             ref tstXmlNodes, ref curTstTagsCount, hasRevisions);
                                     }
                                 }
