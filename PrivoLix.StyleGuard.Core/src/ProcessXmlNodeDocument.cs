@@ -984,7 +984,7 @@ namespace PrivoLix.StyleGuard.Core
                 #endregion
 
                 // Regular Expression and pattern/replace dictionary search.
-                StyleRule crrRule = null;
+                StyleRule currentRule = null;
                 try
                 {
                     Style lastfoundStyle = null;
@@ -995,7 +995,7 @@ namespace PrivoLix.StyleGuard.Core
                         // insert offset is reset before every rule's own inserts.
                         _matchList.ResetInsertTagOffset();
                         bool curTagFound = false;
-                        crrRule = rule;
+                        currentRule = rule;
                         // After a rule with StopCheckingWhenMatched finds something, later rules
                         // of the same parent style are skipped. Rules of one style must therefore
                         // be adjacent in styleList for this to hold.
@@ -1084,12 +1084,12 @@ namespace PrivoLix.StyleGuard.Core
                 catch (Exception exception)
                 {
                     string msg = string.Empty;
-                    if (crrRule != null)
+                    if (currentRule != null)
                         msg = string.Format(
                             "Collection: {0}; Style: {1} Rule: {2}; Desc: {3}",
-                            crrRule.ParentStyle.ParentCollection.Name,
-                            crrRule.ParentStyle.Name, crrRule.Order,
-                            crrRule.AdditionalDescription);
+                            currentRule.ParentStyle.ParentCollection.Name,
+                            currentRule.ParentStyle.Name, currentRule.Order,
+                            currentRule.AdditionalDescription);
                     StyleGuardTrace.Log(StyleGuardTraceType.Error, "Failed - " + msg, exception);
                 }
             }
