@@ -261,39 +261,39 @@ namespace PrivoLix.StyleGuard.Core
             {
                 // Walks backwards along Prev, clearing both links of each pair, so every earlier
                 // tag ends up detached from the whole chain, not just from this one.
-                IStyleGuardTag itemz = Prev;
-                IStyleGuardTag obj = this;
+                IStyleGuardTag item = Prev;
+                IStyleGuardTag current = this;
 
                 // If the Prev (prior) items exist...
-                while (itemz != null)
+                while (item != null)
                 {
                     // Then break the link (cleanly at the current item references
-                    obj.Prev = null;
-                    // Clearing Next before moving on means the walk follows only the saved itemz
+                    current.Prev = null;
+                    // Clearing Next before moving on means the walk follows only the saved item
                     // reference, so it terminates even though links are being removed.
-                    itemz.Next = null;
+                    item.Next = null;
 
                     // Move down the line to the next object to be unlinked
-                    obj = itemz;
-                    itemz = itemz.Prev;
+                    current = item;
+                    item = item.Prev;
                 }
 
                 // Cleanup for later items
-                itemz = Next;
+                item = Next;
                 // Same walk forwards along Next, so after both loops no tag in the list still
                 // points to any other.
-                obj = this;
+                current = this;
 
                 // If the Next (later) items exist...
-                while (itemz != null)
+                while (item != null)
                 {
                     // Then break the link (cleanly at the current item references)
-                    obj.Next = null;
-                    itemz.Prev = null;
+                    current.Next = null;
+                    item.Prev = null;
 
                     // Move to the next object to unlink
-                    obj = itemz;
-                    itemz = itemz.Next;
+                    current = item;
+                    item = item.Next;
                 }
                 // *************************************
 
@@ -352,14 +352,14 @@ namespace PrivoLix.StyleGuard.Core
         {
             try
             {
-                var stylez = FindStyle(guidStyleID);
-                if (stylez == null)
+                var style = FindStyle(guidStyleID);
+                if (style == null)
                 {
                     StyleGuardTrace.Debug(StyleGuardTraceType.Informational, string.Format("No Style Found for Style ID {0}", guidStyleID), null);
                     return null;
                 }
 
-                return stylez.Rules[guidRuleID];
+                return style.Rules[guidRuleID];
             }
             catch (Exception ex)
             {
