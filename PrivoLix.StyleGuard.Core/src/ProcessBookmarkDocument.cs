@@ -256,13 +256,13 @@ namespace PrivoLix.StyleGuard.Core
             // Track changes is switched off only if it was on, so tag removal is not recorded as
             // revisions. The finally restores the views even if a cast or delete throws.
             Boolean trkChanges = document.TrackRevisions;
-            var oldRevisionsView = -1;
-            var oldDisplayPaneView = -1;
+            var oldScreenUpdating = -1;
+            var oldTrackChanges = -1;
             try
             {
                 if (trkChanges)
                 {
-                    Util.TemporaryDisableTrackChanges(document, out oldRevisionsView, out oldDisplayPaneView);
+                    Util.TemporaryDisableTrackChanges(document, out oldScreenUpdating, out oldTrackChanges);
                 }
                 foreach (var item in tags)
                 {
@@ -277,7 +277,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 if (trkChanges)
                 {
-                    Util.ReenableTemporaryTrackChanges(document, oldRevisionsView, oldDisplayPaneView);
+                    Util.ReenableTemporaryTrackChanges(document, oldScreenUpdating, oldTrackChanges);
                 }
             }
         }
@@ -429,8 +429,8 @@ namespace PrivoLix.StyleGuard.Core
         public override int IgnoreMatch(string matchid, out StyleRule ignoredStyleRule, out bool resetContextMenu)
         {
             var trkChanges = document.TrackRevisions;
-            var oldRevisionsView = -1;
-            var oldDisplayPaneView = -1;
+            var oldScreenUpdating = -1;
+            var oldTrackChanges = -1;
             ignoredStyleRule = null;
             resetContextMenu = false;
             var deletedTagsCount = 0;
@@ -438,7 +438,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 if (trkChanges)
                 {
-                    Util.TemporaryDisableTrackChanges(document, out oldRevisionsView, out oldDisplayPaneView);
+                    Util.TemporaryDisableTrackChanges(document, out oldScreenUpdating, out oldTrackChanges);
                 }
 
                 // The rule comes from the first tag only, and the return value counts that rule's
@@ -488,7 +488,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 if (trkChanges)
                 {
-                    Util.ReenableTemporaryTrackChanges(document, oldRevisionsView, oldDisplayPaneView);
+                    Util.ReenableTemporaryTrackChanges(document, oldScreenUpdating, oldTrackChanges);
                 }
             }
 
@@ -598,11 +598,11 @@ namespace PrivoLix.StyleGuard.Core
                 var nodes = document.Bookmarks.Cast<Microsoft.Office.Interop.Word.Bookmark>().Where(bm => bm.Name.StartsWith("_SG_")).ToList();
                 if (nodes.Count > 0)
                 {
-                    int oldRevisionsView = -1;
-                    int oldDisplayPaneView = -1;
+                    int oldScreenUpdating = -1;
+                    int oldTrackChanges = -1;
                     try
                     {
-                        Util.TemporaryDisableTrackChanges(document, out oldRevisionsView, out oldDisplayPaneView);
+                        Util.TemporaryDisableTrackChanges(document, out oldScreenUpdating, out oldTrackChanges);
                         //Working with collections sucks.. the Bookmark object is a COM Object that represents the
                         //location in the document that contains the bookmark.
                         //During a foreach loop, when a Bookmark Object is deleted, the item.Range.Select() operation will
@@ -625,7 +625,7 @@ namespace PrivoLix.StyleGuard.Core
                     }
                     finally
                     {
-                        Util.ReenableTemporaryTrackChanges(document, oldRevisionsView, oldDisplayPaneView);
+                        Util.ReenableTemporaryTrackChanges(document, oldScreenUpdating, oldTrackChanges);
                     }
                 }
             }
@@ -660,13 +660,13 @@ namespace PrivoLix.StyleGuard.Core
             StyleGuardTrace.Debug(StyleGuardTraceType.Informational, string.Format("ProcessBookmarkDocument: RemoveAllTags invoked, onSave = {0}", onSave));
 
             var success = false;
-            var oldRevisionsView = -1;
-            var oldDisplayPaneView = -1;
+            var oldScreenUpdating = -1;
+            var oldTrackChanges = -1;
             try
             {
                 // Track changes is switched off unconditionally here. The finally restores the
                 // saved views on every path.
-                Util.TemporaryDisableTrackChanges(document, out oldRevisionsView, out oldDisplayPaneView);
+                Util.TemporaryDisableTrackChanges(document, out oldScreenUpdating, out oldTrackChanges);
 
                 var allTags = _matchList.GetAllTags();
 
@@ -728,7 +728,7 @@ namespace PrivoLix.StyleGuard.Core
             }
             finally
             {
-                Util.ReenableTemporaryTrackChanges(document, oldRevisionsView, oldDisplayPaneView);
+                Util.ReenableTemporaryTrackChanges(document, oldScreenUpdating, oldTrackChanges);
             }
             return success;
         }

@@ -552,11 +552,11 @@ namespace PrivoLix.StyleGuard.Core
                 // if there are no matches, do nothing
                 if (nodesToDelete.Count <= 0) return;
 
-                int trackChange;
-                int styleStatusbar;
+                int oldScreenUpdating;
+                int oldTrackChanges;
                 // Track changes is disabled so that removing the markup is not recorded as a
                 // document revision. It is turned back on even if a delete throws.
-                Util.TemporaryDisableTrackChanges(document, out trackChange, out styleStatusbar);
+                Util.TemporaryDisableTrackChanges(document, out oldScreenUpdating, out oldTrackChanges);
 
                 try
                 {
@@ -565,7 +565,7 @@ namespace PrivoLix.StyleGuard.Core
                 }
                 finally
                 {
-                    Util.ReenableTemporaryTrackChanges(document, trackChange, styleStatusbar);
+                    Util.ReenableTemporaryTrackChanges(document, oldScreenUpdating, oldTrackChanges);
                 }
             }
             catch (Exception e)
@@ -610,7 +610,7 @@ namespace PrivoLix.StyleGuard.Core
             bool rc = false;
             // -1 marks the saved state as not captured, since finally re-enables track changes
             // even when nothing was deleted or the scan threw.
-            int trackChange = -1, documentStyle = -1;
+            int oldScreenUpdating = -1, oldTrackChanges = -1;
             try
             {
                 foreach (XMLNode node in document.XMLNodes)
@@ -625,7 +625,7 @@ namespace PrivoLix.StyleGuard.Core
                 if (nodesToDelete.Count > 0)
                 {
                     Util.TemporaryDisableTrackChanges(document,
-                        out trackChange, out documentStyle);
+                        out oldScreenUpdating, out oldTrackChanges);
 
                     foreach (XMLNode node in nodesToDelete)
                         node.Delete();
@@ -641,7 +641,7 @@ namespace PrivoLix.StyleGuard.Core
             finally
             {
                 Util.ReenableTemporaryTrackChanges(document,
-                    trackChange, documentStyle);
+                    oldScreenUpdating, oldTrackChanges);
             }
             return rc;
         }
