@@ -196,7 +196,7 @@ namespace PrivoLix.StyleGuard.Core
             {
                 if (hasRevisions)
                 {
-                    view = (View)curDocument.ActiveWindow.View;
+                    view = curDocument.ActiveWindow.View;
                     // Save the view and switch off track changes in the displayed view 
                     revisionsView = view.RevisionsView;
                     showRevisionAndComments = view.ShowRevisionsAndComments;
