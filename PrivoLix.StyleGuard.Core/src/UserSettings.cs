@@ -294,7 +294,7 @@ namespace PrivoLix.StyleGuard.Core
                                             "Style collection -->{0}<-- is {1}.",
                                             styleCollection.Name,
                                             styleCollection.Enabled
-                                                ? UserSettings.AttributeEnabled
+                                                ? "enabled"
                                                 : "disabled"),
                                         null);
 
