@@ -1341,24 +1341,23 @@ namespace PrivoLix.StyleGuard.UI
                         else if (string.IsNullOrEmpty(xGlobal) || xGlobal != "2")
                         {
 
-                            var edatag = tag;
                             switch (changeType)
                             {
                                 case MatchChangeType.ChangeOne:
                                 case MatchChangeType.ChangeAll:
-                                    diffHtml += string.Format(@"<font size='2' face='Arial'><b>Changed to: </b> <i>{0}</i><br/></font>", System.Net.WebUtility.HtmlEncode(edatag.Suggestion));
+                                    diffHtml += string.Format(@"<font size='2' face='Arial'><b>Changed to: </b> <i>{0}</i><br/></font>", System.Net.WebUtility.HtmlEncode(tag.Suggestion));
                                     break;
                                 case MatchChangeType.IgnoreOne:
                                 case MatchChangeType.IgnoreAll:
-                                    diffHtml += string.Format(@"<font size='2' face='Arial'><b>Ignored </b> <i>{0}</i> <br/></font>", System.Net.WebUtility.HtmlEncode(edatag.MatchingText));
+                                    diffHtml += string.Format(@"<font size='2' face='Arial'><b>Ignored </b> <i>{0}</i> <br/></font>", System.Net.WebUtility.HtmlEncode(tag.MatchingText));
                                     break;
                                 default:
                                     // There is no Replace line when the range already holds the
                                     // suggestion.
-                                    if (edatag.Range.Text != edatag.Suggestion)
+                                    if (tag.Range.Text != tag.Suggestion)
                                     {
                                         diffHtml += string.Format(
-                                            @"<font size='2' face='Arial'><b>Replace</b> <i>{0}</i> with <i>{1}</i><br/></font>", System.Net.WebUtility.HtmlEncode(edatag.Range.Text), System.Net.WebUtility.HtmlEncode(edatag.GetSuggestion()));
+                                            @"<font size='2' face='Arial'><b>Replace</b> <i>{0}</i> with <i>{1}</i><br/></font>", System.Net.WebUtility.HtmlEncode(tag.Range.Text), System.Net.WebUtility.HtmlEncode(tag.GetSuggestion()));
                                     }
                                     if (changeType != MatchChangeType.PriorSuggestion)
                                     {
