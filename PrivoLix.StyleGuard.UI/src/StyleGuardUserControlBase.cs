@@ -1242,7 +1242,7 @@ namespace PrivoLix.StyleGuard.UI
                     count++;
                 }
 
-                var sourceEql = string.Empty;
+                var detailsHtml = string.Empty;
 
                 while (tag != null)
                 {
@@ -1443,13 +1443,13 @@ namespace PrivoLix.StyleGuard.UI
                     // replace the whole browser document through BlankTabPage.
                     if (count == 1)
                     {
-                        sourceEql = string.Format(BaseTemplate, strM);
+                        detailsHtml = string.Format(BaseTemplate, strM);
 
 
                     }
                     else
                     {
-                        sourceEql +=
+                        detailsHtml +=
                             string.Format(BaseTabTemplate,
                                           (tag == sgTagIn) ? " tabbertabdefault" : "",
                                           sg.ParentCollection.LogoFileRuntime, strM);
@@ -1459,13 +1459,13 @@ namespace PrivoLix.StyleGuard.UI
                 }
                 if (count == 1)
                 {
-                    DisplayPanelText(itemNavTmpl + sourceEql);
+                    DisplayPanelText(itemNavTmpl + detailsHtml);
                 }
                 else
                 {
                     DisplayPanelDocumentText(
                         string.Format(
-                        BlankTabPage, StyleGuardSystem.DataPath, itemNavTmpl, sourceEql));
+                        BlankTabPage, StyleGuardSystem.DataPath, itemNavTmpl, detailsHtml));
                 }
                 CurrentPanelDisplay = PanelDisplayType.StyleDetails;
                 var currentIssueIndex = ProcessDocument.GetTagIndex(sgTagIn);
