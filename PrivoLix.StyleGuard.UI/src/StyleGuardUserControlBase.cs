@@ -1256,7 +1256,7 @@ namespace PrivoLix.StyleGuard.UI
                         return;
                     }
 
-                    var theRulePair = tag.Rule;
+                    var rule = tag.Rule;
 
                     // History is reset for each tag, so afterwards it holds only the last tag's
                     // style name.
@@ -1376,7 +1376,7 @@ namespace PrivoLix.StyleGuard.UI
 
                         if (!string.IsNullOrEmpty(diffHtml))
                         {
-                            var additionalDesc = theRulePair.AdditionalDescription;
+                            var additionalDesc = rule.AdditionalDescription;
                             if (additionalDesc.Trim().Length > 0)
                             {
                                 additionalDesc += "<br/>";
@@ -1392,11 +1392,11 @@ namespace PrivoLix.StyleGuard.UI
                         // Without a suggestion, issue rules outside the Informational category
                         // show guidance, falling back to a fixed line. Other rules show only the
                         // action box, or nothing for a plain Suggestion.
-                        if (theRulePair.IsIssue && theRulePair.Category != RuleCategory.Informational)
+                        if (rule.IsIssue && rule.Category != RuleCategory.Informational)
                         {
-                            if (!string.IsNullOrWhiteSpace(theRulePair.AdditionalDescription))
+                            if (!string.IsNullOrWhiteSpace(rule.AdditionalDescription))
                             {
-                                suggestionMarkup = string.Format(AdditionalDescTemplate, theRulePair.AdditionalDescription, actionTakenMarkup);
+                                suggestionMarkup = string.Format(AdditionalDescTemplate, rule.AdditionalDescription, actionTakenMarkup);
                             }
                             else
                             {
@@ -1410,7 +1410,7 @@ namespace PrivoLix.StyleGuard.UI
                     }
 
                     var strM = StyleToHtml(sg, prevstyleid, nextstyleid,
-                                                                    theRulePair.Category, null, true);
+                                                                    rule.Category, null, true);
 
                     // Change the injection strings as needed
                     if (suggestionMarkup != null)
