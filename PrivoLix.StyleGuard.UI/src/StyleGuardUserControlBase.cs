@@ -391,7 +391,7 @@ namespace PrivoLix.StyleGuard.UI
             int start = startIn;
             int end = endIn;
             var procDocStartTime = DateTime.Now;
-            int curProc = -1;
+            int rulesCount = -1;
             int processedTextLength = 0;
             Range docRange;
 
@@ -409,8 +409,8 @@ namespace PrivoLix.StyleGuard.UI
                     {
                         ResetProgressInfo();
 
-                        curProc = Dictionary.EnabledRulesCount();
-                        UpdateProgressInfo(rulesCount: curProc);
+                        rulesCount = Dictionary.EnabledRulesCount();
+                        UpdateProgressInfo(rulesCount: rulesCount);
                         UpdateProgressStatus(ProgressBarStatus.Running);
 
 
@@ -629,10 +629,10 @@ namespace PrivoLix.StyleGuard.UI
                                 ProcessDocument.ProcessRange(ref parRange, ref paragraphText, -1, hasRevisions);
                                 // If the rule count read at the start was zero or less, it is read
                                 // again after each processed paragraph until it is positive.
-                                if (curProc <= 0)
+                                if (rulesCount <= 0)
                                 {
-                                    curProc = Dictionary.EnabledRulesCount();
-                                    UpdateProgressInfo(rulesCount: curProc);
+                                    rulesCount = Dictionary.EnabledRulesCount();
+                                    UpdateProgressInfo(rulesCount: rulesCount);
                                 }
                                 // On the first processed paragraph that does not start the
                                 // document, processTexts is seeded with all text before it. The
