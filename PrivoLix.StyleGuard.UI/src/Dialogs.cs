@@ -13,8 +13,8 @@ namespace PrivoLix.StyleGuard.UI
     {
         public static Dictionary<int, string> ErrorConditions = new Dictionary<int, string>() 
         {
-            { 1, "No Style Collections Enabled." },
-            { 2, "No Style Collections Installed." },
+            { (int)ShowHelpTopic.NoActive, "No Style Collections Enabled." },
+            { (int)ShowHelpTopic.NoCollections, "No Style Collections Installed." },
         };
 
         public static void ShowHelpDialog(ShowHelpTopic topic)
