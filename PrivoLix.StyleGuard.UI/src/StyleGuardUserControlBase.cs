@@ -1618,8 +1618,8 @@ namespace PrivoLix.StyleGuard.UI
         }
 
         /// <summary>
-        /// History type follows the inputs: name and filter give QueryResults, a name alone gives
-        /// SpellResults, and anything else gives Letter.
+        /// History type follows the inputs: name and filter give AllStylesWithDescription, a name
+        /// alone gives AllStyles, and anything else gives BySection.
         /// </summary>
         public void ShowAllStyles(string filter, String section, String stylename)
         {
