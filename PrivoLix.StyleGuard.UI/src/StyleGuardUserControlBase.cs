@@ -553,7 +553,7 @@ namespace PrivoLix.StyleGuard.UI
                                         break;
                                     }
 
-                                    // Only Match and StyleCategory tags are candidates for
+                                    // Only SGTag and SGGlobalTag tags are candidates for
                                     // deletion.
                                     if (!((match.Name.StartsWith(TagType.SGTag.ToString()) || match.Name.StartsWith(TagType.SGGlobalTag.ToString()))))
                                     {
