@@ -15,11 +15,11 @@ namespace PrivoLix.StyleGuard.Browser
 {
     partial class BrowseCollections
     {
-        public void ShowStyleBySourceID(string filePath, string name, string description)
+        public void ShowStyleBySourceID(string filter, string section, string sourceID)
         {
             foreach (var col in _collections)
             {
-                var style = col.AllStyles.ToList().Find(s => s.SourceID.ToString() == description);
+                var style = col.AllStyles.ToList().Find(s => s.SourceID.ToString() == sourceID);
 
                 if (style != null)
                 {
