@@ -130,7 +130,7 @@ namespace PrivoLix.StyleGuard.Browser
             {
                 case CollectionType.User:
 
-                    var col = _collections.Find(col1 => col1.ID == collectionID);
+                    var col = _collections.Find(c => c.ID == collectionID);
 
                     if (col != null)
                     {
@@ -139,7 +139,7 @@ namespace PrivoLix.StyleGuard.Browser
 
                     break;
                 case CollectionType.Server:
-                    var serverCollection = _serverCollections.Find(col2 => col2.ID == collectionID);
+                    var serverCollection = _serverCollections.Find(c => c.ID == collectionID);
 
                     if (serverCollection != null)
                     {
@@ -225,13 +225,13 @@ namespace PrivoLix.StyleGuard.Browser
 
         private void DisplayServerCollectionDetails(ServerCollection serverCollection)
         {
-            string section2 = string.Empty;
+            string section = string.Empty;
 
             string name = serverCollection.Name;
 
             if (!string.IsNullOrWhiteSpace(serverCollection.LogoPath))
             {
-                section2 =
+                section =
                     string.Format(
                         HtmlLogoTemplate,
                         serverCollection.LogoPath);
@@ -269,7 +269,7 @@ namespace PrivoLix.StyleGuard.Browser
 
             content = content + "<br /><br /><center><a href=\"javascript:window.external.DownloadStyleCollectionFile('" + serverCollection.FullPathFileName + "','" + serverCollection.FileName + "','" + serverCollection.ID + "')\"><img src=\"" + _zipsurl + @"download/StyleCollections/Images/" + "download.png\" oversrc=\"" + _zipsurl + @"download/StyleCollections/Images/" + "downloadOver.png\" offsrc=\"" + _zipsurl + @"download/StyleCollections/Images/" + "download.png\" onmouseover=\"this.src=this.oversrc\" onmouseout=\"this.src=this.offsrc\" border=\"0\" style=\"width:90px\" /></a></center>";
 
-            DisplayDetail(section2, name, content);
+            DisplayDetail(section, name, content);
         }
 
         private void DisplayUserCollectionDetails(StyleCollection col)
