@@ -249,14 +249,12 @@ namespace PrivoLix.StyleGuard.Browser
 
         private void serverCollectionsListView_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var localServerListView = serverCollectionsListView;
-
-            if ((localServerListView.SelectedItems.Count != 1) || (_serverCollections == null))
+            if ((serverCollectionsListView.SelectedItems.Count != 1) || (_serverCollections == null))
             {
                 return;
             }
 
-            var serverCollection = _serverCollections.Find(col => col.ID == (Guid)localServerListView.SelectedItems[0].Tag);
+            var serverCollection = _serverCollections.Find(col => col.ID == (Guid)serverCollectionsListView.SelectedItems[0].Tag);
 
             if (serverCollection != null)
             {
