@@ -62,8 +62,8 @@ namespace PrivoLix.StyleGuard.Outlook
 		protected override void IncrementUndoItems(Word.Document doc, int undoCount, bool updateLastDocumentText = false) {
 			// The first argument is true only when undoCount is zero; any nonzero count, positive
 			// or negative, passes false.
-			var reset = (undoCount != 0);
-			_inspectorWrapper.IncrementUndoItems(!reset, updateLastDocumentText);
+			var increment = (undoCount != 0);
+			_inspectorWrapper.IncrementUndoItems(!increment, updateLastDocumentText);
 		}
 
 		protected override void UpdateLastDocumentText(Word.Document doc) => _inspectorWrapper.UpdateLastDocumentText();
