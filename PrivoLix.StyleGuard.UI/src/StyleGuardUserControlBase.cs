@@ -955,7 +955,7 @@ namespace PrivoLix.StyleGuard.UI
 
         public void ApplyMatchAll(String matchID)
         {
-            int startUndo = -1, startTrackChanges = -1;
+            int startScreenUpdating = -1, startTrackChanges = -1;
             Object matchedTag;
             IList<Object> matchesToDelete;
             try
@@ -974,9 +974,9 @@ namespace PrivoLix.StyleGuard.UI
                             ShowMatchedIssue(matchedTag, MatchChangeType.ChangeAll);
 
                             // Track changes is turned off only around deleting tags, after the
-                            // replacements are made. The finally turns it back on; startUndo and
+                            // replacements are made. The finally turns it back on; startScreenUpdating and
                             // startTrackChanges are still -1 if the lock was never taken.
-                            Util.TemporaryDisableTrackChanges(document, out startUndo, out startTrackChanges);
+                            Util.TemporaryDisableTrackChanges(document, out startScreenUpdating, out startTrackChanges);
                             ProcessDocument.DeleteTags(matchesToDelete);
 
                             // Do not reprocess the whole document
@@ -990,7 +990,7 @@ namespace PrivoLix.StyleGuard.UI
                 }
                 finally
                 {
-                    Util.ReenableTemporaryTrackChanges(document, startUndo, startTrackChanges);
+                    Util.ReenableTemporaryTrackChanges(document, startScreenUpdating, startTrackChanges);
                     UpdateProgressInfo(string.Empty, issueCount: ProcessDocument.GetTotalCurrentTagCount());
                 }
                 document.Application.ActiveWindow.SetFocus();
