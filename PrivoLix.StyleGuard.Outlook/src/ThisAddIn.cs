@@ -127,7 +127,7 @@ namespace PrivoLix.StyleGuard.Outlook
 				control.ProcessWholeDocument(0, doc.Content.End, text, isNew, wrapper.UndoItems, false);
 				control.RescanRequestedByUser = control.RescanNeeded = false;
 				wrapper.UpdateLastDocumentText();
-				control.UpdateProgressStatus(global::PrivoLix.StyleGuard.UI.StyleGuardUserControlBase.ProgressBarStatus.Completed);
+				control.UpdateProgressStatus(StyleGuard.ProgressBarStatus.Completed);
 				control.UpdateTaskPaneDisplay(startTicks, oldErrorCount);
 			}
 		}

@@ -129,7 +129,7 @@ namespace PrivoLix.StyleGuard.Globals
                 UpdateLastDocumentText(doc, string.Empty);
                 control.ProcessWholeDocument(0, doc.Content.End, text, isNew, UndoItems[doc], doc.Revisions.Count > 0);
                 control.RescanRequestedByUser = control.RescanNeeded = false;
-                control.UpdateProgressStatus(global::PrivoLix.StyleGuard.UI.StyleGuardUserControlBase.ProgressBarStatus.Completed);
+                control.UpdateProgressStatus(StyleGuard.ProgressBarStatus.Completed);
                 control.UpdateTaskPaneDisplay(startTicks, oldErrorCount);
             }
         }
